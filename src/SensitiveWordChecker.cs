@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Json;
+using System.Text;
+
+namespace PatentDocChecker
+{
+    [DataContract]
+    public class SensitiveWordsConfig
+    {
+        [DataMember] public bool enabled = true;
+        [DataMember] public List<string> words = new List<string>();
+
+        public static string DefaultConfigPath() => UserConfigHelper.UserPath("SensitiveWords.json");
+
+        /// <summary>
+        /// The path argument is ignored; the file name is fixed, so it only works for the default
+        /// path.
+        /// </summary>
+        public static void EnsureDefaultConfig(string path)
+        {
+            UserConfigHelper.EnsureDefault("SensitiveWords.json", DefaultJsonString());
+        }
+
+        public static SensitiveWordsConfig Load(string path)
+        {
+            if (!File.Exists(path))
+            {
+                // A missing or unreadable file gives the constructor defaults: enabled with an
+                // empty word list, so the check finds nothing.
+                return new SensitiveWordsConfig();
+            }
+            try
+            {
+                DataContractJsonSerializer ser =
+                    new DataContractJsonSerializer(typeof(SensitiveWordsConfig));
+                using (FileStream fs = File.OpenRead(path))
+                {
+                    SensitiveWordsConfig cfg = (SensitiveWordsConfig)ser.ReadObject(fs);
+                    return cfg ?? new SensitiveWordsConfig();
+                }
+            }
+            catch
+            {
+                return new SensitiveWordsConfig();
+            }
+        }
+
+        public void Save(string path)
+        {
+            try
+            {
+                DataContractJsonSerializer ser =
+                    new DataContractJsonSerializer(typeof(SensitiveWordsConfig));
+                using (FileStream fs = File.Create(path))
+                {
+                    ser.WriteObject(fs, this);
+                }
+            }
+            catch { }
+        }
+
+        private static string DefaultJsonString()
+        {
+            SensitiveWordsConfig d = new SensitiveWordsConfig();
+            using (MemoryStream ms = new MemoryStream())
+            {
+                DataContractJsonSerializer ser =
+                    new DataContractJsonSerializer(typeof(SensitiveWordsConfig));
+                ser.WriteObject(ms, d);
+                return Encoding.UTF8.GetString(ms.ToArray());
+            }
+        }
+    }
+
+    public class SensitiveWordChecker : IDocumentChecker
+    {
+        /// <summary>
+        /// Default config is written before loading, so a first run creates the file with an empty
+        /// word list.
+        /// </summary>
+        public List<Finding> Check(DocumentParser parser)
+        {
+            List<Finding> f = new List<Finding>();
+            string cfgPath = SensitiveWordsConfig.DefaultConfigPath();
+            SensitiveWordsConfig.EnsureDefaultConfig(cfgPath);
+            SensitiveWordsConfig cfg = SensitiveWordsConfig.Load(cfgPath);
+            if (cfg == null || !cfg.enabled || cfg.words == null || cfg.words.Count == 0)
+            {
+                return f;
+            }
+
+            foreach (ParsedParagraph p in parser.Paragraphs)
+            {
+                if (string.IsNullOrEmpty(p.CleanText))
+                {
+                    continue;
+                }
+                foreach (string word in cfg.words)
+                {
+                    if (string.IsNullOrWhiteSpace(word))
+                    {
+                        continue;
+                    }
+                    // Only the first occurrence of each word per paragraph is reported, matched
+                    // case-sensitively and exactly.
+                    int i = p.CleanText.IndexOf(word, System.StringComparison.Ordinal);
+                    if (i >= 0)
+                    {
+                        f.Add(new Finding
+                        {
+                            ParagraphIndex = p.Index,
+                            Start = i,
+                            Length = word.Length,
+                            Category = "政治敏感词",
+                            Severity = "错误",
+                            Message = "文档中出现疑似政治敏感词：「" + word + "」。专利文件应保持技术中立，不应包含政治性、意识形态性表述。",
+                            Suggestion = "请核对并删除该词，或替换为中性的技术表述。"
+                        });
+                    }
+                }
+            }
+
+            return f;
+        }
+    }
+}
