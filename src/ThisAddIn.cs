@@ -12,6 +12,11 @@ namespace PatentDocChecker
         {
         }
 
+        protected override Microsoft.Office.Tools.Ribbon.IRibbonExtension[] CreateRibbonObjects()
+        {
+            return new Microsoft.Office.Tools.Ribbon.IRibbonExtension[] { new PatentRibbon() };
+        }
+
         #region VSTO 生成的代码
 
         /// <summary>
