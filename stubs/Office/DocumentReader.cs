@@ -35,7 +35,7 @@ namespace Microsoft.Office.Interop.Word
             var paras = new List<W.Paragraph>();
             using (var wd = WordprocessingDocument.Open(path, false))
                 paras = wd.MainDocumentPart.Document.Body.Descendants<W.Paragraph>().ToList();
-            var doc = new Document(string.Join("\r", paras.Select(p => string.Concat(p.Descendants<W.Text>().Select(t => t.Text)))));
+            var doc = new Document(string.Concat(paras.Select(p => string.Concat(p.Descendants<W.Text>().Select(t => t.Text)) + "\r")));
             var ranges = doc.Paragraphs;
             for (int i = 0; i < paras.Count; i++)
             {
