@@ -93,10 +93,8 @@ namespace PatentDocChecker
             foreach (var c in claims)
             {
                 // The suffix is optional, so a number with no suffix is recorded as "（无符号）". The
-                // check is anchored at the start of the text, so it only works if the claim text
-                // still begins with its number. A claim whose text does not start with digits adds
-                // nothing to the set.
-                var m = Regex.Match(c.Text, @"^\s*\d+\s*([.．、)）]?)");
+                // number is read at the start of the claim's first paragraph, since Text holds none.
+                var m = Regex.Match(parser.Paragraphs[c.StartParaIndex - 1].CleanText, @"^\s*\d+\s*([.．、)）]?)");
                 if (m.Success) formatSet.Add(m.Groups[1].Value.Length == 0 ? "（无符号）" : m.Groups[1].Value);
             }
             // A single note for the whole section is raised when two or more suffix styles are

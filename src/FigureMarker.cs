@@ -305,11 +305,6 @@ namespace PatentDocChecker
 
                             // 只给插入的编号加黄色高亮
                             Word.Range hr = ins.Duplicate;
-                            ado = Word.WdUnits.wdCharacter;
-                            byCount = suffix.Length;
-                            // ins already spans the suffix, so extending by suffix.Length again
-                            // may highlight that many following original characters as well.
-                            hr.MoveEnd(ref ado, ref byCount);
                             hr.HighlightColorIndex = Word.WdColorIndex.wdYellow;
 
                             int claimEnd = hr.End;

@@ -271,7 +271,7 @@ namespace PatentDocChecker
         {
             // Because startIdx is 1-based, indexing from startIdx begins at the paragraph right
             // after the heading.
-            for (int i = startIdx + 1; i < parser.Paragraphs.Count; i++)
+            for (int i = startIdx; i < parser.Paragraphs.Count; i++)
             {
                 if (DocumentParser.IsMajorSection(parser.Paragraphs[i].NormText))
                     return i;

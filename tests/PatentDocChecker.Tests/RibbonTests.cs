@@ -113,6 +113,9 @@ namespace PatentDocChecker.Tests
             var shown = AddIn.Click("附图标记", dlg => AddIn.Press(dlg, "确定"), m => m.Close());
             Assert.Contains("插入附图标记编号 2 处", shown[1]);
             Assert.Contains("底座1上设有支架。\r", doc.Content.Text);
+            int one = doc.Content.Text.IndexOf("底座1上") + 2;
+            Assert.Equal(Word.WdColorIndex.wdYellow, doc.Range(one, one + 1).HighlightColorIndex);
+            Assert.Equal(Word.WdColorIndex.wdNoHighlight, doc.Range(one + 1, one + 2).HighlightColorIndex);
             Assert.Contains("包括底座（1）。\r", doc.Content.Text);
         }
 
