@@ -83,11 +83,11 @@ namespace PatentDocChecker
                         new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", cfg.apiKey);
 
                 var url = cfg.endpoint.TrimEnd('/') + "/chat/completions";
-                var resp = await http.PostAsync(url, content);
+                var resp = await http.PostAsync(url, content).ConfigureAwait(false);
                 // A non-success status throws here; callers catch it and degrade to no result.
                 resp.EnsureSuccessStatusCode();
 
-                var body = await resp.Content.ReadAsStringAsync();
+                var body = await resp.Content.ReadAsStringAsync().ConfigureAwait(false);
                 using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(body)))
                 {
                     var ser = new DataContractJsonSerializer(typeof(ChatResponse));

@@ -47,6 +47,7 @@ namespace PatentDocChecker
             this.btnRewriteEmbodiment = this.Factory.CreateRibbonButton();
             this.groupAi = this.Factory.CreateRibbonGroup();
             this.btnAiConfig = this.Factory.CreateRibbonButton();
+            this.btnAiSkill = this.Factory.CreateRibbonButton();
             this.btnOfficeAction = this.Factory.CreateRibbonButton();
             // 
             // tabPatent
@@ -126,6 +127,7 @@ namespace PatentDocChecker
             // groupAi
             // 
             this.groupAi.Items.Add(this.btnAiConfig);
+            this.groupAi.Items.Add(this.btnAiSkill);
             this.groupAi.Items.Add(this.btnOfficeAction);
             this.groupAi.Label = "AI";
             this.groupAi.Name = "groupAi";
@@ -135,6 +137,12 @@ namespace PatentDocChecker
             this.btnAiConfig.Label = "AI 配置";
             this.btnAiConfig.Name = "btnAiConfig";
             this.btnAiConfig.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.btnAiConfig_Click);
+            // 
+            // btnAiSkill
+            // 
+            this.btnAiSkill.Label = "AI 技能";
+            this.btnAiSkill.Name = "btnAiSkill";
+            this.btnAiSkill.Click += new Microsoft.Office.Tools.Ribbon.RibbonControlEventHandler(this.btnAiSkill_Click);
             // 
             // btnOfficeAction
             // 
@@ -164,6 +172,7 @@ namespace PatentDocChecker
         internal Microsoft.Office.Tools.Ribbon.RibbonButton btnRewriteEmbodiment;
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup groupAi;
         internal Microsoft.Office.Tools.Ribbon.RibbonButton btnAiConfig;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnAiSkill;
         internal Microsoft.Office.Tools.Ribbon.RibbonButton btnOfficeAction;
     }
 }

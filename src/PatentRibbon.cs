@@ -56,6 +56,43 @@ namespace PatentDocChecker
             using (var form = new AiConfigForm(AiConfig.DefaultConfigPath())) form.ShowDialog();
         }
 
+        /// <summary>对选中文本运行所选 AI 技能，预览确认后写入文档。</summary>
+        private void btnAiSkill_Click(object sender, RibbonControlEventArgs e)
+        {
+            Word.Range selection = Globals.ThisAddIn.Application.Selection.Range;
+            if (selection == null || selection.Start == selection.End || string.IsNullOrWhiteSpace(selection.Text))
+            {
+                MessageBox.Show("请先在文档中选中要处理的文本。", "专利工具");
+                return;
+            }
+            string skill;
+            using (var picker = new AiSkillPickerForm(AiConfig.Load(AiConfig.DefaultConfigPath()).skills))
+            {
+                if (picker.ShowDialog() != DialogResult.OK) return;
+                skill = picker.SelectedName;
+            }
+            string result = new AiWriter().Assist(skill, selection.Text);
+            if (string.IsNullOrEmpty(result))
+            {
+                MessageBox.Show("AI 未返回结果。请确认已在「AI 配置」填写 endpoint/model、将 enabled 设为 true，并保存 AiConfig.json。", "专利工具");
+                return;
+            }
+            using (var preview = new AiPreviewForm("AI 技能 · " + skill, result))
+            {
+                if (preview.ShowDialog() != DialogResult.OK) return;
+            }
+            if (skill == "说明书补写")
+            {
+                AiWriteHelper.ParseSpecResult(result, out string invention, out string embodiment);
+                AiWriteHelper.InsertOrCreateSection(ActiveDocument, "发明内容", invention);
+                AiWriteHelper.InsertOrCreateSection(ActiveDocument, "具体实施方式", embodiment);
+            }
+            else
+            {
+                selection.InsertAfter("\n" + result.Trim() + "\n");
+            }
+        }
+
         private void btnOfficeAction_Click(object sender, RibbonControlEventArgs e)
         {
             using (var form = new OfficeActionForm()) form.ShowDialog();
