@@ -1,6 +1,6 @@
 // Part of the stand-in for Word (see Word.cs): what Documents.Open reads. Each format's text is
 // handed over by a served package: .docx by DocumentFormat.OpenXml, .pdf by poppler's pdftotext,
-// .doc by antiword. A file it cannot read throws, as Word's Open does.
+// .doc by catdoc. A file it cannot read throws, as Word's Open does.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,7 +23,7 @@ namespace Microsoft.Office.Interop.Word
                 case ".txt": return new Document(File.ReadAllText(path, Encoding.UTF8));
                 case ".docx": return ReadDocx(path);
                 case ".pdf": return new Document(Run("pdftotext", "-enc UTF-8 \"" + path + "\" -").Replace("\f", "").TrimEnd('\n'));
-                case ".doc": return new Document(Run("antiword", "-m UTF-8.txt -w 0 \"" + path + "\"").TrimEnd('\n'));
+                case ".doc": return new Document(Run("catdoc", "-d utf-8 -w \"" + path + "\"").TrimEnd('\n'));
                 default: throw new NotSupportedException("无法打开此格式：" + path);
             }
         }

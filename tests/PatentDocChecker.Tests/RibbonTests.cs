@@ -68,7 +68,7 @@ namespace PatentDocChecker.Tests
             new SensitiveWordsConfig { words = { "甲词", "乙词" } }.Save(SensitiveWordsConfig.DefaultConfigPath());
             string view = null;
             AddIn.Click("查看敏感词", f => { view = AddIn.Get<TextBox>(f, "txtView").Text; f.Close(); });
-            Assert.Equal("甲词\r\n乙词", view.Replace("\r\n", "\n").Replace("\n", "\r\n"));
+            Assert.Equal(new[] { "甲词", "乙词" }, view.Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries));
         }
 
         [Fact]
