@@ -60,7 +60,7 @@ namespace PatentDocChecker.Tests
         [Fact]
         public void StructureSectionsOrderAndContent()
         {
-            var m = Messages(new StructureChecker(), "背景技术\n现有夹具存在松动的问题。\n技术领域\n本发明涉及夹具。\n附图标记说明\n图1主视图。\n具体实施方式\n略。");
+            var m = Messages(new StructureChecker(), "背景技术\n现有夹具存在松动的问题。\n技术领域\n本发明涉及夹具。\n附图说明\n图1主视图。\n具体实施方式\n略。");
             AssertHas(m, "「背景技术」章节顺序异常", "缺少「发明内容」章节", "附图说明格式不规范：「图1主视图。」", "「具体实施方式」内容偏少");
         }
 
