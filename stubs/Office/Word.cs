@@ -79,7 +79,7 @@ namespace Microsoft.Office.Interop.Word
         public Document Open(object FileName, object ReadOnly = null, object Visible = null)
         {
             Document doc = DocumentReader.Read(Convert.ToString(FileName));
-            bool visible = Visible == null || Visible is System.Reflection.Missing || Convert.ToBoolean(Visible);
+            bool visible = !Document.Given(Visible) || Convert.ToBoolean(Visible);
             return Attach(doc, visible);
         }
 
@@ -163,6 +163,9 @@ namespace Microsoft.Office.Interop.Word
         {
             for (int i = start; i < end; i++) _highlight[i] = color;
         }
+
+        /// <summary>Whether an optional argument was passed (not null, not Type.Missing).</summary>
+        internal static bool Given(object o) => o != null && !(o is System.Reflection.Missing);
 
         internal static string Normalize(string s) => (s ?? "").Replace("\r\n", "\r").Replace('\n', '\r');
 
@@ -264,8 +267,7 @@ namespace Microsoft.Office.Interop.Word
 
         public void Collapse(object Direction = null)
         {
-            bool toEnd = Direction != null && !(Direction is System.Reflection.Missing)
-                && Convert.ToInt32(Direction) == (int)WdCollapseDirection.wdCollapseEnd;
+            bool toEnd = Document.Given(Direction) && Convert.ToInt32(Direction) == (int)WdCollapseDirection.wdCollapseEnd;
             if (toEnd) Start = End; else End = Start;
         }
 
@@ -333,7 +335,7 @@ namespace Microsoft.Office.Interop.Word
 
         public bool Execute(object FindText = null, object ReplaceWith = null, object Replace = null)
         {
-            string what = Given(FindText) ? Convert.ToString(FindText) : Text;
+            string what = Document.Given(FindText) ? Convert.ToString(FindText) : Text;
             if (string.IsNullOrEmpty(what)) return false;
             int from;
             if (_scope == null) { _scope = _owner.Duplicate; from = _owner.Start; }
@@ -342,16 +344,14 @@ namespace Microsoft.Office.Interop.Word
             int i = hay.IndexOf(what, MatchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
             if (i < 0) return false;
             _owner.Set(from + i, from + i + what.Length);
-            if (Given(Replace) && Convert.ToInt32(Replace) == (int)WdReplace.wdReplaceOne)
+            if (Document.Given(Replace) && Convert.ToInt32(Replace) == (int)WdReplace.wdReplaceOne)
             {
-                _owner.Text = Given(ReplaceWith) ? Convert.ToString(ReplaceWith) : Replacement.Text ?? "";
+                _owner.Text = Document.Given(ReplaceWith) ? Convert.ToString(ReplaceWith) : Replacement.Text ?? "";
                 // Word marks with its default highlight colour, yellow.
                 if (Replacement.Highlight != 0) _owner.HighlightColorIndex = WdColorIndex.wdYellow;
             }
             return true;
         }
-
-        private static bool Given(object o) => o != null && !(o is System.Reflection.Missing);
     }
 
     public class Replacement
@@ -396,7 +396,7 @@ namespace Microsoft.Office.Interop.Word
         public InlineShape AddPicture(string FileName, object LinkToFile = null, object SaveWithDocument = null, object Range = null)
         {
             int at = (Range as Range)?.Start ?? 0;
-            bool linked = LinkToFile != null && !(LinkToFile is System.Reflection.Missing) && Convert.ToBoolean(LinkToFile);
+            bool linked = Document.Given(LinkToFile) && Convert.ToBoolean(LinkToFile);
             var s = new InlineShape(_doc.Range(at, at), linked ? WdInlineShapeType.wdInlineShapeLinkedPicture : WdInlineShapeType.wdInlineShapePicture);
             _all.Add(s);
             return s;

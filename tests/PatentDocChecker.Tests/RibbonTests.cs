@@ -8,6 +8,8 @@ namespace PatentDocChecker.Tests
 {
     public class RibbonTests
     {
+        public RibbonTests() => AddIn.ResetConfig();
+
         [Theory]
         [InlineData("权利要求书\n1. 一种夹具，包括底座。", "缺少「其特征在于", "一种夹具，包括")]
         [InlineData("背景技术\n现有夹具结构复杂。", "背景技术未明确指出现有技术的缺陷", "背景技术")]
@@ -20,7 +22,6 @@ namespace PatentDocChecker.Tests
         [InlineData("本装置的结构需保密。", "含商业秘密/保密用语「保密」", "保密")]
         public void CheckMarksEachCheckersFindingOnItsText(string text, string message, string expected)
         {
-            AddIn.ResetConfig();
             new SensitiveWordsConfig { words = { "敏感词甲" } }.Save(SensitiveWordsConfig.DefaultConfigPath());
             var doc = AddIn.Open(text);
             var shown = AddIn.Click("检查文档", f => f.Close());
@@ -31,7 +32,6 @@ namespace PatentDocChecker.Tests
         [Fact]
         public void RulesWindowRefusesAKeywordRuleWithoutKeywordsThenSavesIt()
         {
-            AddIn.ResetConfig();
             var shown = AddIn.Click("规则设置",
                 rules => { AddIn.Press(rules, "新增规则"); AddIn.Press(rules, "保存"); },
                 edit =>
@@ -52,7 +52,6 @@ namespace PatentDocChecker.Tests
         [Fact]
         public void SensitiveWordsWindowSavesTheWords()
         {
-            AddIn.ResetConfig();
             AddIn.Click("敏感词配置", f =>
             {
                 AddIn.Get<TextBox>(f, "txtWords").Text = "甲词\n乙词\n甲词";
@@ -64,7 +63,6 @@ namespace PatentDocChecker.Tests
         [Fact]
         public void SensitiveWordsViewShowsTheWords()
         {
-            AddIn.ResetConfig();
             new SensitiveWordsConfig { words = { "甲词", "乙词" } }.Save(SensitiveWordsConfig.DefaultConfigPath());
             string view = null;
             AddIn.Click("查看敏感词", f => { view = AddIn.Get<TextBox>(f, "txtView").Text; f.Close(); });
@@ -74,7 +72,6 @@ namespace PatentDocChecker.Tests
         [Fact]
         public void AiConfigWindowSavesTheSettings()
         {
-            AddIn.ResetConfig();
             AddIn.Click("AI 配置", f =>
             {
                 AddIn.Get<CheckBox>(f, "chkEnabled").Checked = true;
