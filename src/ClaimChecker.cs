@@ -234,7 +234,7 @@ namespace PatentDocChecker
                         findings.Add(new Finding
                         {
                             ParagraphIndex = c.StartParaIndex,
-                            Start = idx < 0 ? 0 : idx,
+                            Start = idx < 0 ? 0 : idx + c.BodyStartOffset,
                             Length = idx < 0 ? 0 : ("权利要求" + r.ToString()).Length,
                             Category = "权利要求书",
                             Severity = "错误",
@@ -248,7 +248,7 @@ namespace PatentDocChecker
                         findings.Add(new Finding
                         {
                             ParagraphIndex = c.StartParaIndex,
-                            Start = idx < 0 ? 0 : idx,
+                            Start = idx < 0 ? 0 : idx + c.BodyStartOffset,
                             Length = idx < 0 ? 0 : ("权利要求" + r.ToString()).Length,
                             Category = "权利要求书",
                             Severity = "错误",
@@ -269,7 +269,7 @@ namespace PatentDocChecker
                         findings.Add(new Finding
                         {
                             ParagraphIndex = c.StartParaIndex,
-                            Start = m.Index,
+                            Start = m.Index + c.BodyStartOffset,
                             Length = m.Length,
                             Category = "权利要求书",
                             Severity = "错误",
@@ -292,7 +292,7 @@ namespace PatentDocChecker
                                 findings.Add(new Finding
                                 {
                                     ParagraphIndex = c.StartParaIndex,
-                                    Start = idx < 0 ? 0 : idx,
+                                    Start = idx < 0 ? 0 : idx + c.BodyStartOffset,
                                     Length = idx < 0 ? 0 : ("权利要求" + r.ToString()).Length,
                                     Category = "权利要求书",
                                     Severity = "错误",
@@ -320,7 +320,7 @@ namespace PatentDocChecker
                             findings.Add(new Finding
                             {
                                 ParagraphIndex = c.StartParaIndex,
-                                Start = idx,
+                                Start = idx + c.BodyStartOffset,
                                 Length = idx >= 0 ? "方法".Length : 0,
                                 Category = "权利要求书",
                                 Severity = "错误",
@@ -440,7 +440,7 @@ namespace PatentDocChecker
                                 findings.Add(new Finding
                                 {
                                     ParagraphIndex = c.StartParaIndex,
-                                    Start = m.Index,
+                                    Start = m.Index + c.BodyStartOffset,
                                     Length = m.Length,
                                     Category = "权利要求书",
                                     Severity = "错误",
@@ -465,7 +465,7 @@ namespace PatentDocChecker
                                         findings.Add(new Finding
                                         {
                                             ParagraphIndex = c.StartParaIndex,
-                                            Start = m.Index,
+                                            Start = m.Index + c.BodyStartOffset,
                                             Length = m.Length,
                                             Category = "权利要求书",
                                             Severity = "提示",
@@ -491,7 +491,7 @@ namespace PatentDocChecker
                             findings.Add(new Finding
                             {
                                 ParagraphIndex = c.StartParaIndex,
-                                Start = ridx < 0 ? 0 : ridx,
+                                Start = ridx < 0 ? 0 : ridx + c.BodyStartOffset,
                                 Length = ridx < 0 ? 0 : ("权利要求" + r.ToString()).Length,
                                 Category = "权利要求书",
                                 Severity = "错误",
@@ -543,7 +543,7 @@ namespace PatentDocChecker
                             findings.Add(new Finding
                             {
                                 ParagraphIndex = c.StartParaIndex,
-                                Start = m.Index,
+                                Start = m.Index + c.BodyStartOffset,
                                 Length = m.Length,
                                 Category = "权利要求书",
                                 Severity = "提示",
@@ -577,7 +577,7 @@ namespace PatentDocChecker
                 findings.Add(new Finding
                 {
                     ParagraphIndex = c.StartParaIndex,
-                    Start = m.Index,
+                    Start = m.Index + c.BodyStartOffset,
                     Length = m.Length,
                     Category = "权利要求书",
                     Severity = "错误",
@@ -591,7 +591,7 @@ namespace PatentDocChecker
                 findings.Add(new Finding
                 {
                     ParagraphIndex = c.StartParaIndex,
-                    Start = m.Index,
+                    Start = m.Index + c.BodyStartOffset,
                     Length = m.Length,
                     Category = "权利要求书",
                     Severity = "错误",
