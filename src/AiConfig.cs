@@ -24,8 +24,8 @@ namespace PatentDocChecker
         [DataContract]
         public class AiSkill
         {
-            [DataMember] public string name = "";
-            [DataMember] public string prompt = "";
+            [DataMember] public string name { get; set; } = "";
+            [DataMember] public string prompt { get; set; } = "";
         }
 
         [DataMember] public bool enabled = false;

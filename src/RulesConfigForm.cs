@@ -309,7 +309,7 @@ namespace PatentDocChecker
                 BackColor = System.Drawing.Color.FromArgb(238, 238, 238)
             };
             var btnCancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, AutoSize = true, Height = 34 };
-            var btnOk = new Button { Text = "确定", DialogResult = DialogResult.OK, AutoSize = true, Height = 34 };
+            var btnOk = new Button { Text = "确定", AutoSize = true, Height = 34 };
             btnOk.Click += BtnOk_Click;
             btnPanel.Controls.Add(btnCancel);
             btnPanel.Controls.Add(btnOk);

@@ -46,7 +46,7 @@ namespace PatentDocChecker
 
             txtWords = new TextBox
             {
-                Multiline = true, ScrollBars = ScrollBars.Vertical,
+                Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Vertical,
                 Top = 56, Left = 0, Width = 500, Height = 280,
                 Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right
             };

@@ -45,7 +45,7 @@ namespace PatentDocChecker
             catch { }
             // Reached when no file exists beside the assembly or the copy threw; write errors are
             // swallowed too.
-            try { File.WriteAllText(user, defaultJson ?? "{}", System.Text.Encoding.UTF8); } catch { }
+            try { File.WriteAllText(user, defaultJson ?? "{}", new System.Text.UTF8Encoding(false)); } catch { }
         }
 
         /// <summary>仅当用户配置缺失且原 DLL 旁有旧配置时，复制过来；不写默认。</summary>

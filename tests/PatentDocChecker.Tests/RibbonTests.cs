@@ -33,18 +33,21 @@ namespace PatentDocChecker.Tests
         [Fact]
         public void RulesWindowRefusesAKeywordRuleWithoutKeywordsThenSavesIt()
         {
+            var afterRefusal = DialogResult.OK;
             var shown = AddIn.Click("规则设置",
                 rules => { AddIn.Press(rules, "新增规则"); AddIn.Press(rules, "保存"); },
                 edit =>
                 {
                     AddIn.Get<TextBox>(edit, "txtName").Text = "禁用词-夹紧";
                     AddIn.Press(edit, "确定");
+                    afterRefusal = edit.DialogResult;
                     AddIn.Get<TextBox>(edit, "txtMatch").Text = "夹紧";
                     AddIn.Press(edit, "确定");
                 },
                 refused => refused.Close(),
                 saved => AddIn.Press(saved, "OK"));
             Assert.Contains("匹配内容不能为空", shown[2]);
+            Assert.Equal(DialogResult.None, afterRefusal);
             Assert.Contains("已保存规则配置", shown[3]);
             var rule = RuleEngine.Load(RuleEngine.DefaultConfigPath()).rules.Single(r => r.name == "禁用词-夹紧");
             Assert.Equal(new[] { "夹紧" }, rule.keywords);
@@ -73,8 +76,14 @@ namespace PatentDocChecker.Tests
         [Fact]
         public void AiConfigWindowSavesTheSettings()
         {
+            string firstSkill = null;
             AddIn.Click("AI 配置", f =>
             {
+                var grid = AddIn.Get<DataGridView>(f, "dgvSkills");
+                firstSkill = grid.Rows[0].Cells[0].Value as string;
+                grid.CurrentCell = grid.Rows[0].Cells[0];
+                grid.BeginEdit(true);
+                grid.EditingControl.Text = "错别字复查";
                 AddIn.Get<CheckBox>(f, "chkEnabled").Checked = true;
                 AddIn.Get<TextBox>(f, "txtEndpoint").Text = " http://127.0.0.1:9/v1 ";
                 AddIn.Get<TextBox>(f, "txtModel").Text = "m";
@@ -83,7 +92,8 @@ namespace PatentDocChecker.Tests
             var cfg = AiConfig.Load(AiConfig.DefaultConfigPath());
             Assert.True(cfg.enabled);
             Assert.Equal("http://127.0.0.1:9/v1", cfg.endpoint);
-            Assert.Contains(cfg.skills, s => s.name == "说明书补写");
+            Assert.Equal("错别字检查", firstSkill);
+            Assert.Contains(cfg.skills, s => s.name == "错别字复查");
         }
 
         [Fact]
