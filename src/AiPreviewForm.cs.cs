@@ -51,6 +51,7 @@ namespace PatentDocChecker
                 Text = _content
             };
             scroll.Controls.Add(_txt);
+            _txt.BringToFront();
 
             var btnPanel = new FlowLayoutPanel
             {
@@ -118,6 +119,7 @@ namespace PatentDocChecker
             if (_lst.Items.Count == 0) _lst.Items.Add("（未配置技能，请先在「AI 配置」中新增）");
             _lst.DoubleClick += (s, e) => TryOk();
             scroll.Controls.Add(_lst);
+            _lst.BringToFront();
 
             var btnPanel = new FlowLayoutPanel
             {
@@ -128,7 +130,7 @@ namespace PatentDocChecker
                 BackColor = System.Drawing.Color.FromArgb(238, 238, 238)
             };
             var btnCancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, AutoSize = true, Height = 34 };
-            var btnOk = new Button { Text = "确定", DialogResult = DialogResult.OK, AutoSize = true, Height = 34 };
+            var btnOk = new Button { Text = "确定", AutoSize = true, Height = 34 };
             btnOk.Click += (s, e) => TryOk();
             btnPanel.Controls.Add(btnCancel);
             btnPanel.Controls.Add(btnOk);

@@ -102,7 +102,7 @@ namespace PatentDocChecker
                         StringBuilder line = new StringBuilder();
                         // Runs inside a paragraph are concatenated without separators, and tabs or
                         // breaks between runs are dropped.
-                        foreach (Match tm in Regex.Matches(p, "<w:t[^>]*>(.*?)</w:t>", RegexOptions.Singleline))
+                        foreach (Match tm in Regex.Matches(p, "<w:t(?:\\s[^>]*)?>(.*?)</w:t>", RegexOptions.Singleline))
                         {
                             // Entities such as &amp; and &lt; in the XML text are decoded back to
                             // characters.

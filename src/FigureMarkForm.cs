@@ -32,7 +32,7 @@ namespace PatentDocChecker
         {
             Text = "附图标记标号 — 确认技术名词";
             Width = 1120;
-            Height = 1560;
+            Height = 560;
             MinimumSize = new Size(460, 360);
             StartPosition = FormStartPosition.CenterScreen;
 

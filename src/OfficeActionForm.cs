@@ -454,6 +454,7 @@ namespace PatentDocChecker
             grid.Controls.Add(MakeInputBlock("对比文件（自动识别填入）", out txtPrior), 0, 2);
 
             this.Controls.Add(grid);
+            grid.BringToFront();
             this.CancelButton = btnClose;
         }
     }

@@ -1,7 +1,7 @@
 // Stand-in for a language model: a plain OpenAI-compatible chat server (POST …/chat/completions)
 // on 127.0.0.1. No model runs here; each reply is computed from the request:
-// - a check request (paragraphs "[n] text", words "- word"): a JSON array with an item for each
-//   listed paragraph that holds a listed word;
+// - the AI check's request (「请检查以下专利文档…」, paragraphs "[n] text", words "- word"): a JSON
+//   array with an item for each listed paragraph that holds a listed word;
 // - a file-classification request ("[i] 文件名：name" with "结构标签：tags"): a JSON array of roles;
 // - anything else (a writing skill): the material after the instruction, laid out under
 //   【发明内容】/【具体实施方式】 where the system prompt asks for them, else as it came.
@@ -82,9 +82,9 @@ namespace ChatServer
                     .Select(m => new FileRole { file = m.Groups[1].Value, role = Role(m.Groups[2].Value) }).ToList();
                 return Encoding.UTF8.GetString(Write(roles));
             }
-            var paras = Regex.Matches(user, @"^\[(\d+)\] (.*?)\r?$", RegexOptions.Multiline).Cast<Match>().ToList();
-            if (paras.Count > 0)
+            if (user.StartsWith("请检查以下专利文档"))
             {
+                var paras = Regex.Matches(user, @"^\[(\d+)\] (.*?)\r?$", RegexOptions.Multiline).Cast<Match>().ToList();
                 var words = Regex.Matches(user, @"^- (.+?)\r?$", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value).ToList();
                 var items = new List<CheckItem>();
                 foreach (var p in paras)

@@ -75,7 +75,12 @@ namespace PatentDocChecker.Tests
             AddIn.App.Selection.SetRange(5, 5);
             Assert.Contains("请先在文档中选中", AddIn.Click("AI 技能", m => m.Close()).Single());
             AddIn.App.Selection.SetRange(5, 15);
-            AddIn.Click("AI 技能", p => PickSkill(p, "权项润色"), preview => AddIn.Press(preview, "确定"));
+            var afterRefusal = DialogResult.OK;
+            var shown = AddIn.Click("AI 技能",
+                p => { AddIn.Press(p, "确定"); afterRefusal = p.DialogResult; PickSkill(p, "权项润色"); },
+                refused => refused.Close(),
+                preview => AddIn.Press(preview, "确定"));
+            Assert.Equal(("请先选择一个技能。", DialogResult.None), (shown[1], afterRefusal));
             Assert.Equal("技术领域\r一种夹具，包括底座。\r一种夹具，包括底座。\r\r背景技术\r", doc.Content.Text);
         }
 
