@@ -100,18 +100,14 @@ namespace PatentDocChecker
             catch { return new AiConfig(); }
         }
 
-        /// <summary>把配置写回文件。</summary>
+        /// <summary>把配置写回文件；写入失败时抛出异常，由调用方提示。</summary>
         public void Save(string path)
         {
-            try
+            using (var fs = File.Create(path))
             {
-                using (var fs = File.Create(path))
-                {
-                    var ser = new DataContractJsonSerializer(typeof(AiConfig));
-                    ser.WriteObject(fs, this);
-                }
+                var ser = new DataContractJsonSerializer(typeof(AiConfig));
+                ser.WriteObject(fs, this);
             }
-            catch { }
         }
 
         private static string DefaultJsonString()

@@ -181,7 +181,6 @@ namespace PatentDocChecker
             var btnOk = new Button
             {
                 Text = "保存",
-                DialogResult = DialogResult.OK,
                 Width = 80,
                 Height = 28
             };
@@ -226,7 +225,9 @@ namespace PatentDocChecker
                 if (s != null && (!string.IsNullOrWhiteSpace(s.name) || !string.IsNullOrWhiteSpace(s.prompt)))
                     list.Add(s);
             _cfg.skills = list;
-            _cfg.Save(_path);
+            // The window closes only once the file is written; a failed save keeps the input.
+            try { _cfg.Save(_path); DialogResult = DialogResult.OK; }
+            catch (Exception ex) { MessageBox.Show("保存失败：" + ex.Message, "专利工具"); }
         }
     }
 }

@@ -80,8 +80,9 @@ namespace PatentDocChecker
             if (iInvent < 0 && iEmbody < 0) { invention = result.Trim(); return; }
             if (iInvent >= 0 && iEmbody < 0) { invention = result.Substring(iInvent + "【发明内容】".Length).Trim(); return; }
             if (iInvent < 0 && iEmbody >= 0) { invention = result.Substring(0, iEmbody).Trim(); embodiment = result.Substring(iEmbody + "【具体实施方式】".Length).Trim(); return; }
-            // Assumes the invention marker comes before the embodiment marker; if the order is
-            // reversed the length is negative and Substring throws.
+            // With the embodiment marker first, each part runs from its marker to the other marker
+            // or the end.
+            if (iEmbody < iInvent) { embodiment = result.Substring(iEmbody + "【具体实施方式】".Length, iInvent - (iEmbody + "【具体实施方式】".Length)).Trim(); invention = result.Substring(iInvent + "【发明内容】".Length).Trim(); return; }
             invention = result.Substring(iInvent + "【发明内容】".Length, iEmbody - (iInvent + "【发明内容】".Length)).Trim();
             embodiment = result.Substring(iEmbody + "【具体实施方式】".Length).Trim();
         }

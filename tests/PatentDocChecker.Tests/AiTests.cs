@@ -84,6 +84,20 @@ namespace PatentDocChecker.Tests
             Assert.Equal("技术领域\r一种夹具，包括底座。\r一种夹具，包括底座。\r\r背景技术\r", doc.Content.Text);
         }
 
+        [Fact]
+        public void SpecResultSplitsWithTheEmbodimentMarkerFirst()
+        {
+            AiWriteHelper.ParseSpecResult("【具体实施方式】\n底座为圆形。\n【发明内容】\n本发明公开了一种夹具。", out string invention, out string embodiment);
+            Assert.Equal(("本发明公开了一种夹具。", "底座为圆形。"), (invention, embodiment));
+        }
+
+        [Fact]
+        public void ModeWithoutASkillIsSentAsTheTask()
+        {
+            UseAi(true, Endpoint);
+            Assert.Equal("区别特征对照\n\n材料", new AiWriter().Assist("区别特征对照", "材料"));
+        }
+
         private static void Import(Form form) =>
             typeof(OfficeActionForm).GetMethod("ImportFiles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
                 .Invoke(form, new object[] { new[]
