@@ -47,9 +47,11 @@ namespace PatentDocChecker
             {
                 var refs = new HashSet<int>();
                 // References are collected per claim as a set, so repeating a number counts once.
+                // Numbers listed after one lead word ("权利要求1或2", "1、2和3") each count.
                 // int.Parse can throw on a digit run too long for int.
-                foreach (Match m in Regex.Matches(c.Text, @"权利要求\s*(\d+)"))
-                    refs.Add(int.Parse(m.Groups[1].Value));
+                foreach (Match m in Regex.Matches(c.Text, @"权利要求\s*(\d+)(?:\s*[或和及、]\s*(\d+))*"))
+                    foreach (Group g in new[] { m.Groups[1], m.Groups[2] })
+                        foreach (Capture n in g.Captures) refs.Add(int.Parse(n.Value));
                 // If two claims share a number, the later one overwrites the earlier one in this
                 // table and in the lookup tables built next.
                 refsOf[c.Number] = refs;
@@ -261,9 +263,9 @@ namespace PatentDocChecker
                 // 5) 多项从属：引用之间应使用「或」，而非「和/及」
                 if (isDependent)
                 {
-                    // The pattern allows "权利要求" or "权利" before the second number. Each "和/及" pair
-                    // found is reported on its own.
-                    var andRef = Regex.Matches(text, @"权利要求\s*\d+\s*[和及]\s*权利要求?\s*\d+");
+                    // The second number may or may not repeat "权利要求". Each "和/及" pair found is
+                    // reported on its own.
+                    var andRef = Regex.Matches(text, @"权利要求\s*\d+\s*[和及]\s*(?:权利要求)?\s*\d+");
                     foreach (Match m in andRef)
                     {
                         findings.Add(new Finding
@@ -310,7 +312,7 @@ namespace PatentDocChecker
                     // 6a) 实用新型专利的权利要求应限定产品的形状、构造，不应包含方法/步骤
                     if (parser.DocType == "实用新型" && hasFat)
                     {
-                        if (Regex.IsMatch(text, @"方法|步骤|以下.*步骤|所述方法|包括以下"))
+                        if (Regex.IsMatch(text, @"方法|步骤|以下.*步骤|所述方法|包括以下步骤"))
                         {
                             int idx = text.IndexOf("方法");
                             // The highlight goes to the first "方法", else the first "步骤", else the
@@ -664,7 +666,7 @@ namespace PatentDocChecker
             "有", "包", "位", "连", "具", "形", "用", "为", "是", "在", "由", "使", "将", "当", "通", "过", "于", "同", "时", "并", "其", "该",
             "也", "均", "还", "又", "即", "则"
         };
-        // 由长到短排序，确保「入口处」先于「入口」被匹配（SplitTerm 依赖此排序）
+        // 由长到短排序（SplitTerm 取文中最早出现的断词处截断）
         private static readonly string[] SortedTermBreaks = TermBreaks.Distinct().OrderByDescending(x => x.Length).ToArray();
 
         // -- 单一性检测（独立权项不得含两个主题）辅助方法 --------------------------
@@ -722,10 +724,9 @@ namespace PatentDocChecker
             {
                 int i = s.IndexOf(b);
                 // Only a break found at index 1 or later can cut, so at least one character
-                // remains. The first break in the longest-first order wins, even if a shorter
-                // break appears earlier in the string. Example: in "托架侧壁", "侧" at index 2 cuts it
-                // to "托架".
-                if (i > 0) { cut = i; break; } // 至少留 1 字
+                // remains. The earliest such break wins. Example: in "托架侧壁", "侧" at index 2 cuts
+                // it to "托架".
+                if (i > 0 && (cut < 0 || i < cut)) cut = i; // 至少留 1 字
             }
             if (cut > 0) s = s.Substring(0, cut);
             return s.Trim();

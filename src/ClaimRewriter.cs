@@ -179,9 +179,9 @@ namespace PatentDocChecker
             Match dep = Regex.Match(pre, @"根据权利要求\s*\d+\s*所述的(.+)$");
             if (!dep.Success)
             {
-                // This is the fallback for multi-claim references such as "根据权利要求1-3任一项所述装置". "的"
-                // is optional here.
-                dep = Regex.Match(pre, @"根据权利要求\s*[^，。；：]*?\s*任一项\s*所述的?(.+)$");
+                // This is the fallback for other references such as "根据权利要求1-3任一项所述装置",
+                // "根据权利要求1或2所述的装置" or "如权利要求1所述的装置". "的" is optional here.
+                dep = Regex.Match(pre, @"(?:根据|如)权利要求\s*[^，。；：]*?\s*所述的?(.+)$");
             }
             if (dep.Success)
             {

@@ -67,9 +67,9 @@ namespace PatentDocChecker
         {
             try
             {
-                // UTF-8 decoding does not throw on invalid bytes here, so the fallback only runs
-                // when the first read itself fails, such as an I/O error.
-                return File.ReadAllText(path, Encoding.UTF8);
+                // Strict UTF-8 throws on invalid bytes, so a file in the local code page (such as
+                // GBK) falls back to it.
+                return File.ReadAllText(path, new UTF8Encoding(false, true));
             }
             catch
             {

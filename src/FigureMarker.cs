@@ -192,6 +192,7 @@ namespace PatentDocChecker
                                 string warnKey = name + "=" + expected + "≠" + existing;
                                 if (!mismatches.Contains(warnKey)) mismatches.Add(warnKey);
                             }
+                            consumed.Add(new int[] { s, e });
                             idx = t.IndexOf(name, idx + name.Length);
                             continue;
                         }
@@ -250,7 +251,8 @@ namespace PatentDocChecker
                 int num = c.Number;
 
                 // A fresh paragraph range each time; after a successful Execute, r shrinks to the
-                // found text and the next Execute continues from there.
+                // found text and the next Execute continues from there to the end of the document,
+                // so the loop stops at the first hit past this paragraph.
                 Word.Range r = pp.Paragraph.Range;
                 r.Find.ClearFormatting();
                 r.Find.Text = name;
@@ -263,7 +265,7 @@ namespace PatentDocChecker
                 r.Find.Wrap = Word.WdFindWrap.wdFindStop;
                 r.Find.Format = false;
 
-                while (r.Find.Execute(FindText: name, ReplaceWith: Type.Missing))
+                while (r.Find.Execute(FindText: name, ReplaceWith: Type.Missing) && r.End <= pp.Paragraph.Range.End)
                 {
                     bool overlap = false;
                     foreach (var r2 in claimed)
@@ -477,8 +479,9 @@ namespace PatentDocChecker
             foreach (var pp in parser.Paragraphs)
             {
                 string n = pp.NormText;
-                if (IsFigureMarkSectionTitle(n)) { in_ = true; continue; }
-                if (in_ && DocumentParser.IsMajorSection(n)) break;
+                // The title's own paragraph is parsed too, for pairs written on the same line.
+                if (IsFigureMarkSectionTitle(n)) in_ = true;
+                else if (in_ && DocumentParser.IsMajorSection(n)) break;
                 if (!in_) continue;
                 var ms = System.Text.RegularExpressions.Regex.Matches(
                     pp.CleanText, @"(\d{1,3})\s*[—\-:：、]\s*([\u4e00-\u9fff]{1,12})");

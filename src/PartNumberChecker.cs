@@ -141,15 +141,15 @@ namespace PatentDocChecker
             foreach (var p in parser.Paragraphs)
             {
                 string n = p.NormText;
+                // The title's own paragraph is parsed too, for pairs written on the same line.
                 if (n == "附图标记说明" || n == "附图标记" ||
                     n.StartsWith("附图标记说明") || n.StartsWith("附图标记"))
                 {
                     inside = true;
-                    continue;
                 }
-                if (!inside) continue;
+                else if (!inside) continue;
                 // The map is built only until the next major section heading.
-                if (DocumentParser.IsMajorSection(n)) break;
+                else if (DocumentParser.IsMajorSection(n)) break;
 
                 var matches = RefSection.Matches(p.CleanText);
                 foreach (Match m in matches)
@@ -187,6 +187,12 @@ namespace PatentDocChecker
         private static bool BoundaryOk(string t, int start, int end, Dictionary<string, int> map)
         {
             string candidate = t.Substring(start, end - start);
+
+            // 落在文中某个更长部件名之内（如「第一支撑板」中的「支撑板」），则属于该长名
+            foreach (string longer in map.Keys)
+                for (int i = longer.Length > candidate.Length ? longer.IndexOf(candidate) : -1; i >= 0; i = longer.IndexOf(candidate, i + 1))
+                    if (start - i >= 0 && start - i + longer.Length <= t.Length && string.CompareOrdinal(t, start - i, longer, 0, longer.Length) == 0)
+                        return false;
 
             // 向前检查
             if (start > 0)

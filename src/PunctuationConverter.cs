@@ -117,8 +117,8 @@ namespace PatentDocChecker
             r.Find.Replacement.ClearFormatting();
             r.Find.Text = findText;
             r.Find.Wrap = Word.WdFindWrap.wdFindStop;
-            // 7 is the WdColorIndex value for yellow, matching the highlight used for the other
-            // punctuation.
+            // Highlight only switches marking on, in Word's default colour; each replacement is
+            // set to yellow below, matching the other punctuation.
             r.Find.Replacement.Highlight = 7;
 
             while (true)
@@ -133,6 +133,7 @@ namespace PatentDocChecker
                 catch { break; }
 
                 if (!ok) break;
+                r.HighlightColorIndex = Word.WdColorIndex.wdYellow;
                 // Collapsing to the end makes the next Find continue after this replacement.
                 // wdFindStop ends the loop at the end of the document.
                 try { r.Collapse(Word.WdCollapseDirection.wdCollapseEnd); }

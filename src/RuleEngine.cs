@@ -61,6 +61,8 @@ namespace PatentDocChecker
         public static RuleConfig Load(string path)
         {
             RuleConfig cfg;
+            // A file that cannot be parsed is never written back, so its rules are not lost.
+            bool unreadable = false;
             if (!File.Exists(path))
             {
                 cfg = new RuleConfig { rules = new List<Rule>(), exclusions = new List<string>() };
@@ -81,6 +83,7 @@ namespace PatentDocChecker
                 catch
                 {
                     cfg = new RuleConfig { rules = new List<Rule>(), exclusions = new List<string>() };
+                    unreadable = true;
                 }
             }
             // Callers iterate rules and exclusions without null checks, so both lists are always
@@ -125,7 +128,7 @@ namespace PatentDocChecker
                     }
                     // The file is rewritten only when the merge added a rule or filled a scope, so
                     // repeated loads of an up-to-date config do not touch the disk.
-                    if (changed)
+                    if (changed && !unreadable)
                     {
                         cfg.version = built.version;
                         Save(path, cfg);
@@ -153,21 +156,17 @@ namespace PatentDocChecker
             catch { return null; }
         }
 
-        /// <summary>把配置写回文件（Add-in 自身有写权限）。</summary>
+        /// <summary>把配置写回文件（Add-in 自身有写权限）；写入失败时抛出异常，由调用方提示。</summary>
         public static void Save(string path, RuleConfig config)
         {
-            try
+            // File.Create truncates an existing file, so a failure part-way through the write
+            // can leave a shortened file, which the next Load reads as an empty config before
+            // the built-in rules are merged back in.
+            using (FileStream fs = File.Create(path))
             {
-                // File.Create truncates an existing file, so a failure part-way through the write
-                // can leave a shortened file, which the next Load reads as an empty config before
-                // the built-in rules are merged back in.
-                using (FileStream fs = File.Create(path))
-                {
-                    var serializer = new DataContractJsonSerializer(typeof(RuleConfig));
-                    serializer.WriteObject(fs, config);
-                }
+                var serializer = new DataContractJsonSerializer(typeof(RuleConfig));
+                serializer.WriteObject(fs, config);
             }
-            catch { }
         }
 
         /// <summary>
@@ -296,11 +295,11 @@ namespace PatentDocChecker
                 problems.Add("类型必须为 keyword 或 regex（当前为：" + (rule.type ?? "空") + "）。");
             if (rule.severity != "错误" && rule.severity != "警告" && rule.severity != "提示")
                 problems.Add("严重度必须为 错误 / 警告 / 提示 之一（当前为：" + (rule.severity ?? "空") + "）。");
-            // Either field counts for either type, matching Check, which falls back from keywords
-            // to pattern for keyword rules.
+            // Either field counts for a keyword rule, matching Check, which falls back from
+            // keywords to pattern; a regex rule needs its pattern.
             bool hasPattern = rule.keywords != null && rule.keywords.Count > 0;
             bool hasRegex = !string.IsNullOrEmpty(rule.pattern);
-            if (!hasPattern && !hasRegex)
+            if (rule.type == "regex" ? !hasRegex : !hasPattern && !hasRegex)
                 problems.Add("匹配内容不能为空：keyword 类型需填写至少一个匹配词，regex 类型需填写正则模式。");
             if (rule.type == "regex" && hasRegex)
             {
@@ -346,8 +345,7 @@ namespace PatentDocChecker
 
                 string severity = string.IsNullOrEmpty(rule.severity) ? "警告" : rule.severity;
                 string category = string.IsNullOrEmpty(rule.category) ? "自定义规则" : rule.category;
-                // The template goes through string.Format, so a user message holding a stray brace
-                // throws FormatException out of Check.
+                // Only "{0}" in the template is replaced; any other brace stays as written.
                 string msgTpl = string.IsNullOrEmpty(rule.message) ? "命中规则「" + (rule.name ?? rule.id ?? "自定义") + "」：{0}" : rule.message;
                 string suggestion = rule.suggestion ?? "请检查。";
                 bool claimsOnly = HasClaimScope(rule);
@@ -375,7 +373,7 @@ namespace PatentDocChecker
                         foreach (Match m in re.Matches(text))
                         {
                             findings.Add(Make(pp, m.Index, m.Length, category, severity,
-                                string.Format(msgTpl, m.Value), suggestion));
+                                msgTpl.Replace("{0}", m.Value), suggestion));
                         }
                     }
                 }
@@ -396,16 +394,15 @@ namespace PatentDocChecker
                             if (!inScope(pp)) continue;
                             string text = pp.CleanText;
                             if (string.IsNullOrWhiteSpace(text)) continue;
-                            // IndexOf(string) here uses culture-sensitive comparison, unlike the
-                            // ordinal search in IsExcluded.
-                            int idx = text.IndexOf(kw);
+                            // Ordinal, as in IsExcluded, so the hit is exactly kw.Length long.
+                            int idx = text.IndexOf(kw, StringComparison.Ordinal);
                             while (idx >= 0)
                             {
                                 findings.Add(Make(pp, idx, kw.Length, category, severity,
-                                    string.Format(msgTpl, kw), suggestion));
+                                    msgTpl.Replace("{0}", kw), suggestion));
                                 // Searching again past the whole keyword gives non-overlapping
                                 // hits: "最佳最佳" yields offsets 0 and 2 for "最佳".
-                                idx = text.IndexOf(kw, idx + kw.Length);
+                                idx = text.IndexOf(kw, idx + kw.Length, StringComparison.Ordinal);
                             }
                         }
                     }

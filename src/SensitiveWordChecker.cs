@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
@@ -28,7 +29,8 @@ namespace PatentDocChecker
             if (!File.Exists(path))
             {
                 // A missing or unreadable file gives the constructor defaults: enabled with an
-                // empty word list, so the check finds nothing.
+                // empty word list, so the check finds nothing. A file that is not valid JSON
+                // throws, so callers can say so.
                 return new SensitiveWordsConfig();
             }
             try
@@ -41,24 +43,21 @@ namespace PatentDocChecker
                     return cfg ?? new SensitiveWordsConfig();
                 }
             }
-            catch
+            catch (IOException)
             {
                 return new SensitiveWordsConfig();
             }
         }
 
+        /// <summary>写入失败时抛出异常，由调用方提示。</summary>
         public void Save(string path)
         {
-            try
+            DataContractJsonSerializer ser =
+                new DataContractJsonSerializer(typeof(SensitiveWordsConfig));
+            using (FileStream fs = File.Create(path))
             {
-                DataContractJsonSerializer ser =
-                    new DataContractJsonSerializer(typeof(SensitiveWordsConfig));
-                using (FileStream fs = File.Create(path))
-                {
-                    ser.WriteObject(fs, this);
-                }
+                ser.WriteObject(fs, this);
             }
-            catch { }
         }
 
         private static string DefaultJsonString()
@@ -85,7 +84,22 @@ namespace PatentDocChecker
             List<Finding> f = new List<Finding>();
             string cfgPath = SensitiveWordsConfig.DefaultConfigPath();
             SensitiveWordsConfig.EnsureDefaultConfig(cfgPath);
-            SensitiveWordsConfig cfg = SensitiveWordsConfig.Load(cfgPath);
+            SensitiveWordsConfig cfg;
+            try { cfg = SensitiveWordsConfig.Load(cfgPath); }
+            catch (Exception ex)
+            {
+                f.Add(new Finding
+                {
+                    ParagraphIndex = 1,
+                    Start = 0,
+                    Length = 0,
+                    Category = "政治敏感词",
+                    Severity = "警告",
+                    Message = "敏感词配置文件读取失败，未做敏感词检查：" + ex.Message,
+                    Suggestion = "请修正 SensitiveWords.json 的格式，或在「敏感词配置」中重新保存词表。"
+                });
+                return f;
+            }
             if (cfg == null || !cfg.enabled || cfg.words == null || cfg.words.Count == 0)
             {
                 return f;

@@ -21,7 +21,12 @@ namespace PatentDocChecker
             _path = configPath;
             // Writes a default file first if none exists, so Load has a file to read.
             SensitiveWordsConfig.EnsureDefaultConfig(_path);
-            _cfg = SensitiveWordsConfig.Load(_path);
+            try { _cfg = SensitiveWordsConfig.Load(_path); }
+            catch (Exception ex)
+            {
+                MessageBox.Show("读取配置失败：" + ex.Message + "\n保存将以此处的词表覆盖该文件。", "专利工具");
+                _cfg = new SensitiveWordsConfig();
+            }
             InitializeComponent();
             LoadToUI();
         }
@@ -59,7 +64,7 @@ namespace PatentDocChecker
                 BackColor = SystemColors.Control
             };
             var btnCancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, Width = 80, Height = 28 };
-            var btnOk = new Button { Text = "保存", DialogResult = DialogResult.OK, Width = 80, Height = 28 };
+            var btnOk = new Button { Text = "保存", Width = 80, Height = 28 };
             btnOk.Click += BtnOk_Click;
             btnPanel.Controls.Add(btnCancel);
             btnPanel.Controls.Add(btnOk);
@@ -90,8 +95,9 @@ namespace PatentDocChecker
             }
             _cfg.enabled = chkEnabled.Checked;
             _cfg.words = words;
-            // Runs before the OK DialogResult closes the form.
-            _cfg.Save(_path);
+            // The window closes only once the file is written; a failed save keeps the input.
+            try { _cfg.Save(_path); DialogResult = DialogResult.OK; }
+            catch (Exception ex) { MessageBox.Show("保存失败：" + ex.Message, "专利工具"); }
         }
     }
 }

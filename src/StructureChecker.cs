@@ -127,6 +127,9 @@ namespace PatentDocChecker
                 {
                     AddNameFindings(findings, specName, specIdx, checkedNames);
                     nameParas.Add(specIdx);
+                    // The name may stand on a paragraph after the heading.
+                    for (int i = specIdx; i < specIdx + 5 && i < parser.Paragraphs.Count; i++)
+                        if (parser.Paragraphs[i].CleanText.Contains(specName)) { nameParas.Add(i + 1); break; }
                 }
             }
 

@@ -193,12 +193,12 @@ namespace PatentDocChecker
             foreach (var pp in parser.Paragraphs)
             {
                 string t = pp.CleanText;
-                CheckPrefix(pp, t, "本实用", "新型", findings);
-                CheckPrefix(pp, t, "本明", "发明", findings);
+                CheckPrefix(pp, t, "本实用", "新型", "本实用新型", findings);
+                CheckPrefix(pp, t, "本明", "发明", "本发明", findings);
             }
         }
 
-        private void CheckPrefix(ParsedParagraph pp, string t, string prefix, string suffix, List<Finding> findings)
+        private void CheckPrefix(ParsedParagraph pp, string t, string prefix, string suffix, string proper, List<Finding> findings)
         {
             // Each occurrence of the prefix is tested on its own. For example, in "本实用新型及本实用装置"
             // only the second "本实用" is flagged.
@@ -210,8 +210,8 @@ namespace PatentDocChecker
                     t.Substring(pos + prefix.Length, suffix.Length) == suffix)
                     continue;
                 findings.Add(Make(pp.Index, pos, prefix.Length, "自称规范", "错误",
-                    $"「{prefix}」后未接「{suffix}」，应写为「{prefix}{suffix}」",
-                    $"专利自称应书写完整：{prefix}{suffix}。"));
+                    $"「{prefix}」后未接「{suffix}」，应写为「{proper}」",
+                    $"专利自称应书写完整：{proper}。"));
             }
         }
 
@@ -221,7 +221,8 @@ namespace PatentDocChecker
             {
                 string t = pp.CleanText;
                 // 「约」作为数值修饰词（约 10 次/约10次）
-                foreach (Match m in Regex.Matches(t, @"约\s*\d"))
+                // 「大约」由下方单独提示，此处不重复
+                foreach (Match m in Regex.Matches(t, @"(?<!大)约\s*\d"))
                     findings.Add(Make(pp.Index, m.Index, m.Length, "术语一致性", "提示",
                         "数值限定使用了「约」，可能导致保护范围不确定",
                         "若数值为确定值，建议去掉「约」；确需模糊时请确认说明书有对应支持。"));

@@ -311,12 +311,12 @@ namespace Microsoft.Office.Interop.Word
     /// <summary>
     /// Find on a range. The first Execute searches the range; a hit moves the range onto the found
     /// text (with Replace, onto the replacement), and each later Execute goes on from the range's
-    /// end up to the end of the range the search began in.
+    /// end up to the end of the document, as Word's does with wdFindStop.
     /// </summary>
     public class Find
     {
         private readonly Range _owner;
-        private Range _scope;
+        private bool _searched;
 
         internal Find(Range owner) { _owner = owner; }
 
@@ -337,10 +337,10 @@ namespace Microsoft.Office.Interop.Word
         {
             string what = Document.Given(FindText) ? Convert.ToString(FindText) : Text;
             if (string.IsNullOrEmpty(what)) return false;
-            int from;
-            if (_scope == null) { _scope = _owner.Duplicate; from = _owner.Start; }
-            else from = _owner.End;
-            string hay = _owner.Document.Slice(from, _scope.End);
+            int from = _searched ? _owner.End : _owner.Start;
+            int to = _searched ? _owner.Document.Length : _owner.End;
+            _searched = true;
+            string hay = _owner.Document.Slice(from, to);
             int i = hay.IndexOf(what, MatchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
             if (i < 0) return false;
             _owner.Set(from + i, from + i + what.Length);

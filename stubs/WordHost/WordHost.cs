@@ -62,7 +62,8 @@ namespace WordHost
             _text.Text = text.Replace('\r', '\n');
             for (int i = 0; i < text.Length; i++)
             {
-                if (doc.Range(i, i + 1).HighlightColorIndex == Word.WdColorIndex.wdNoHighlight) continue;
+                // A paragraph mark is not coloured: Mono's RichTextBox throws on a selection that ends a line.
+                if (text[i] == '\r' || doc.Range(i, i + 1).HighlightColorIndex == Word.WdColorIndex.wdNoHighlight) continue;
                 _text.Select(i, 1);
                 _text.SelectionColor = Color.OrangeRed;
                 _text.SelectionBackColor = Color.Yellow;

@@ -43,18 +43,21 @@ namespace PatentDocChecker.Tests
             var m = Messages(new ClaimChecker(), "权利要求书\n1. 一种夹具，其特征在于，包括底座。\n" +
                 "2. 根据权利要求2所述的夹具，其特征在于，还包括支架。\n3. 根据权利要求4所述的夹具，其特征在于，还包括压板。\n" +
                 "4. 根据权利要求1或权利要求2所述的夹具，其特征在于，还包括螺钉。\n5. 根据权利要求4或权利要求1所述的夹具，其特征在于，还包括垫片。\n" +
-                "6. 根据权利要求1和权利要求2所述的夹具，其特征在于，还包括弹簧。\n7. 根据权利要求9所述的夹具，其特征在于，还包括手柄。");
+                "6. 根据权利要求1和权利要求2所述的夹具，其特征在于，还包括弹簧。\n7. 根据权利要求9所述的夹具，其特征在于，还包括手柄。\n" +
+                "8. 根据权利要求5和6所述的夹具，其特征在于，还包括销。");
             AssertHas(m, "第 2 项引用了自身", "第 3 项引用了在后的第 4 项", "第 5 项为多项从属权项，不得引用另一项多项从属权项（第 4 项）",
-                "第 6 项为多项从属权项，引用之间应使用「或」", "第 7 项引用了不存在的第 9 项");
+                "第 6 项为多项从属权项，引用之间应使用「或」", "第 7 项引用了不存在的第 9 项",
+                "第 8 项为多项从属权项，不得引用另一项多项从属权项（第 5 项）", "第 8 项为多项从属权项，引用之间应使用「或」");
         }
 
         [Fact]
         public void ClaimWording()
         {
             var m = Messages(new ClaimChecker(), "本实用新型涉及夹具。\n权利要求书\n1. 一种夹具，其特征在于，包括底座，如图1所示。\n" +
-                "2. 根据权利要求1所述的夹具，其特征在于，包括所述底座，以及所述弹簧。\n3. 根据权利要求1所述的夹具，其特征在于，采用冲压步骤制成。");
+                "2. 根据权利要求1所述的夹具，其特征在于，包括所述底座，以及所述弹簧。\n3. 根据权利要求1所述的夹具，其特征在于，采用冲压步骤制成。\n" +
+                "4. 根据权利要求1所述的夹具，其特征在于，包括以下部件：支架和压板。");
             AssertHas(m, "第 1 项疑似引用了说明书或附图", "第 2 项中「所述弹簧」缺少引用基础", "第 3 项疑似包含方法/步骤限定");
-            Assert.DoesNotContain(m, x => x.Contains("所述底座"));
+            Assert.DoesNotContain(m, x => x.Contains("所述底座") || x.Contains("第 4 项疑似包含方法"));
         }
 
         [Fact]
@@ -125,7 +128,7 @@ namespace PatentDocChecker.Tests
         [Fact]
         public void PartNumbersDisagreeingButNotInsideALongerName()
         {
-            var f = Check(new PartNumberChecker(), "附图标记说明\n1—底座\n2—底座板\n具体实施方式\n底座板2固定在底座3上。");
+            var f = Check(new PartNumberChecker(), "附图标记说明\n1—底座\n2—底座板\n3—支撑板\n10—第一支撑板\n具体实施方式\n底座板2固定在底座3上，第一支撑板10固定。");
             Assert.Equal("部件名「底座」后的编号「3」与附图标记说明中的「1」不一致。", f.Single().Message);
         }
 
@@ -143,6 +146,8 @@ namespace PatentDocChecker.Tests
             new SensitiveWordsConfig { enabled = false, words = { "敏感词甲" } }.Save(SensitiveWordsConfig.DefaultConfigPath());
             Assert.Empty(Check(new PolicyFileChecker(), "十四五规划"));
             Assert.Empty(Check(new SensitiveWordChecker(), "敏感词甲"));
+            File.WriteAllText(SensitiveWordsConfig.DefaultConfigPath(), "{\"words\":[\"敏感词甲\"");
+            AssertHas(Messages(new SensitiveWordChecker(), "敏感词甲"), "敏感词配置文件读取失败");
         }
 
         private static RuleEngine.Rule Rule(string type, string pattern, params string[] keywords) =>
@@ -155,11 +160,12 @@ namespace PatentDocChecker.Tests
             claimsOnly.scope = "claims";
             var config = new RuleEngine.RuleConfig { rules = new List<RuleEngine.Rule>
             {
-                Rule("keyword", null, "底座"), Rule("keyword", "支架"), Rule("regex", "压板\\d+"), Rule("regex", "(未闭合"), claimsOnly
+                Rule("keyword", null, "底座"), Rule("keyword", "支架"), Rule("regex", "压板\\d+"), Rule("regex", "(未闭合"), claimsOnly,
+                new RuleEngine.Rule { id = "braces", name = "r", type = "keyword", enabled = true, pattern = "用于", message = "「{0}」后缺{宾语}" }
             } };
             var f = new RuleEngine().Check(Parse("夹紧底座支架压板12\n权利要求书\n1. 一种夹具，用于夹紧。"), config);
-            Assert.Equal(new[] { "命中「底座」", "命中「支架」", "命中「压板12」", "命中「夹紧」" }, f.Select(x => x.Message).ToArray());
-            Assert.Equal(3, f.Last().ParagraphIndex);
+            Assert.Equal(new[] { "命中「底座」", "命中「支架」", "命中「压板12」", "命中「夹紧」", "「用于」后缺{宾语}" }, f.Select(x => x.Message).ToArray());
+            Assert.Equal(3, f[3].ParagraphIndex);
         }
 
         [Fact]
@@ -171,6 +177,9 @@ namespace PatentDocChecker.Tests
             var saved = RuleEngine.Load(path).rules.Select(r => r.id).ToList();
             Assert.Contains("keyword自定义词", saved);
             Assert.Contains("kw_pat_secret", saved);
+            File.WriteAllText(path, "{\"rules\":[");
+            RuleEngine.Load(path);
+            Assert.Equal("{\"rules\":[", File.ReadAllText(path));
         }
 
         [Fact]

@@ -62,6 +62,13 @@ namespace PatentDocChecker.Tests
                 AddIn.Press(f, "保存");
             });
             Assert.Equal(new[] { "甲词", "乙词" }, SensitiveWordsConfig.Load(SensitiveWordsConfig.DefaultConfigPath()).words);
+            AddIn.ResetConfig();
+            Directory.CreateDirectory(SensitiveWordsConfig.DefaultConfigPath());
+            var afterFailure = DialogResult.OK;
+            var shown = AddIn.Click("敏感词配置", f => { AddIn.Press(f, "保存"); afterFailure = f.DialogResult; f.Close(); }, failed => failed.Close());
+            Directory.Delete(SensitiveWordsConfig.DefaultConfigPath());
+            Assert.Equal(DialogResult.None, afterFailure);
+            Assert.StartsWith("保存失败", shown[1]);
         }
 
         [Fact]
@@ -71,6 +78,9 @@ namespace PatentDocChecker.Tests
             string view = null;
             AddIn.Click("查看敏感词", f => { view = AddIn.Get<TextBox>(f, "txtView").Text; f.Close(); });
             Assert.Equal(new[] { "甲词", "乙词" }, view.Split(new[] { '\r', '\n' }, System.StringSplitOptions.RemoveEmptyEntries));
+            File.WriteAllText(SensitiveWordsConfig.DefaultConfigPath(), "{\"words\":[\"甲词\"");
+            AddIn.Click("查看敏感词", f => { view = AddIn.Get<TextBox>(f, "txtView").Text; f.Close(); });
+            Assert.StartsWith("读取配置失败", view);
         }
 
         [Fact]
@@ -117,24 +127,25 @@ namespace PatentDocChecker.Tests
         [Fact]
         public void FigureMarksGoIntoClaimsAndEmbodiment()
         {
-            var doc = AddIn.Open("附图标记说明\n1—底座\n具体实施方式\n底座上设有支架。\n权利要求书\n1. 一种夹具，其特征在于，包括底座。");
+            var doc = AddIn.Open("附图标记说明：1—底座；2—支撑板；10—第一支撑板\n具体实施方式\n底座上设有支架。\n权利要求书\n1. 一种夹具，其特征在于，包括第一支撑板10和底座。");
             var shown = AddIn.Click("附图标记", dlg => AddIn.Press(dlg, "确定"), m => m.Close());
             Assert.Contains("插入附图标记编号 2 处", shown[1]);
+            Assert.DoesNotContain("不一致", shown[1]);
             Assert.Contains("底座1上设有支架。\r", doc.Content.Text);
             int one = doc.Content.Text.IndexOf("底座1上") + 2;
             Assert.Equal(Word.WdColorIndex.wdYellow, doc.Range(one, one + 1).HighlightColorIndex);
             Assert.Equal(Word.WdColorIndex.wdNoHighlight, doc.Range(one + 1, one + 2).HighlightColorIndex);
-            Assert.Contains("包括底座（1）。\r", doc.Content.Text);
+            Assert.Contains("包括第一支撑板10和底座（1）。\r", doc.Content.Text);
         }
 
         [Theory]
-        [InlineData("权项改写到发明内容", "发明内容\r本发明涉及夹具。\r\r本发明提供一种夹具，包括底座。\r具体实施方式")]
-        [InlineData("权项改写到具体实施方式", "具体实施方式\r实施例一。\r\r本发明提供一种夹具，包括底座1。\r权利要求书")]
+        [InlineData("权项改写到发明内容", "发明内容\r本发明涉及夹具。\r\r本发明提供一种夹具，包括底座。\r\r进一步地，如上所述的夹具，其中，可选的是，所述底座为圆形。\r具体实施方式")]
+        [InlineData("权项改写到具体实施方式", "具体实施方式\r实施例一。\r\r本发明提供一种夹具，包括底座1。\r\r进一步地，如上所述的夹具，其中，可选的是，所述底座为圆形。\r权利要求书")]
         public void ClaimsAreRewrittenIntoTheSection(string command, string expected)
         {
-            var doc = AddIn.Open("发明内容\n本发明涉及夹具。\n具体实施方式\n实施例一。\n权利要求书\n1. 一种夹具，其特征在于，包括底座（1）。");
+            var doc = AddIn.Open("发明内容\n本发明涉及夹具。\n具体实施方式\n实施例一。\n权利要求书\n1. 一种夹具，其特征在于，包括底座（1）。\n2. 如权利要求1所述夹具，其特征在于，所述底座为圆形。");
             var shown = AddIn.Click(command, m => m.Close());
-            Assert.Contains("已将 1 项权利要求改写", shown.Single());
+            Assert.Contains("已将 2 项权利要求改写", shown.Single());
             Assert.Contains(expected, doc.Content.Text);
         }
     }
