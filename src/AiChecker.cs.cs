@@ -27,9 +27,9 @@ namespace PatentDocChecker
             [DataMember] public string suggestion { get; set; }
         }
 
-        public System.Collections.Generic.List<Finding> Check(DocumentParser parser)
+        public List<Finding> Check(DocumentParser parser)
         {
-            var findings = new System.Collections.Generic.List<Finding>();
+            var findings = new List<Finding>();
             var cfg = AiConfig.Load(AiConfig.DefaultConfigPath());
             // Disabled or incomplete settings return an empty list without any network call,
             // leaving the regex findings unaffected.
@@ -84,62 +84,58 @@ namespace PatentDocChecker
             return sb.ToString();
         }
 
-        private static System.Collections.Generic.List<Finding> ParseFindings(DocumentParser parser, string content)
+        private static List<Finding> ParseFindings(DocumentParser parser, string content)
         {
-            var findings = new System.Collections.Generic.List<Finding>();
+            var findings = new List<Finding>();
             var json = StripToArray(content).Trim();
             if (string.IsNullOrWhiteSpace(json)) return findings;
 
-            do
+            try
             {
-                try
+                List<AiFinding> list;
+                using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(json)))
                 {
-                    List<AiFinding> list;
-                    using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(json)))
-                    {
-                        var ser = new DataContractJsonSerializer(typeof(List<AiFinding>));
-                        list = (List<AiFinding>)ser.ReadObject(ms);
-                    }
-                    if (list == null) break;
-
-                    foreach (var f in list)
-                    {
-                        if (f == null) continue;
-                        int para = f.para;
-                        string quote = f.text ?? "";
-                        string sev = string.IsNullOrWhiteSpace(f.severity) ? "提示" : f.severity;
-
-                        int start = 0, len = 2;  // 默认：标记段首
-                        // The quote is looked up by exact, case-sensitive match in that paragraph;
-                        // if not found the mark covers the first two characters from position 0.
-                        if (para >= 1 && para <= parser.Paragraphs.Count)
-                        {
-                            var p = parser.Paragraphs[para - 1];
-                            int pos = string.IsNullOrEmpty(quote) ? -1 : p.CleanText.IndexOf(quote);
-                            if (pos >= 0) { start = pos; len = quote.Length; }
-                        }
-                        else
-                        {
-                            // An out-of-range paragraph number is moved to the first paragraph, so
-                            // the finding still shows instead of being lost.
-                            para = parser.Paragraphs.Count > 0 ? parser.Paragraphs[0].Index : 1;
-                        }
-
-                        findings.Add(new Finding
-                        {
-                            ParagraphIndex = para,
-                            Start = start,
-                            Length = len,
-                            Category = "AI检查",
-                            Severity = sev,
-                            Message = f.message ?? "AI 发现疑似问题",
-                            Suggestion = f.suggestion ?? "请核对。"
-                        });
-                    }
+                    var ser = new DataContractJsonSerializer(typeof(List<AiFinding>));
+                    list = (List<AiFinding>)ser.ReadObject(ms);
                 }
-                catch { /* JSON 解析失败则跳过 */ }
-                break;
-            } while (false);
+                if (list == null) return findings;
+
+                foreach (var f in list)
+                {
+                    if (f == null) continue;
+                    int para = f.para;
+                    string quote = f.text ?? "";
+                    string sev = string.IsNullOrWhiteSpace(f.severity) ? "提示" : f.severity;
+
+                    int start = 0, len = 2;  // 默认：标记段首
+                    // The quote is looked up by exact, case-sensitive match in that paragraph;
+                    // if not found the mark covers the first two characters from position 0.
+                    if (para >= 1 && para <= parser.Paragraphs.Count)
+                    {
+                        var p = parser.Paragraphs[para - 1];
+                        int pos = string.IsNullOrEmpty(quote) ? -1 : p.CleanText.IndexOf(quote);
+                        if (pos >= 0) { start = pos; len = quote.Length; }
+                    }
+                    else
+                    {
+                        // An out-of-range paragraph number is moved to the first paragraph, so
+                        // the finding still shows instead of being lost.
+                        para = parser.Paragraphs.Count > 0 ? parser.Paragraphs[0].Index : 1;
+                    }
+
+                    findings.Add(new Finding
+                    {
+                        ParagraphIndex = para,
+                        Start = start,
+                        Length = len,
+                        Category = "AI检查",
+                        Severity = sev,
+                        Message = f.message ?? "AI 发现疑似问题",
+                        Suggestion = f.suggestion ?? "请核对。"
+                    });
+                }
+            }
+            catch { /* JSON 解析失败则跳过 */ }
 
             return findings;
         }

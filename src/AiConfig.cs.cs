@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Net.Http;
-using System.Runtime.Serialization.Json;
 using System.Windows.Forms;
 
 namespace PatentDocChecker
@@ -39,7 +37,7 @@ namespace PatentDocChecker
             this.Text = "AI 配置";
             this.Width = 640;
             this.Height = 740;
-            this.MinimumSize = new System.Drawing.Size(560, 520);
+            this.MinimumSize = new Size(560, 520);
             this.StartPosition = FormStartPosition.CenterScreen;
             this.MaximizeBox = false;
             this.FormBorderStyle = FormBorderStyle.Sizable;
@@ -108,7 +106,7 @@ namespace PatentDocChecker
 
             // 系统提示词
             tbl.Controls.Add(new Label { Text = "系统提示词（检查类默认）：", AutoSize = true });
-            tbl.SetColumnSpan((Label)tbl.Controls[tbl.Controls.Count - 1], 2);
+            tbl.SetColumnSpan(tbl.Controls[tbl.Controls.Count - 1], 2);
             txtSystemPrompt = new TextBox
             {
                 Anchor = AnchorStyles.Left | AnchorStyles.Right,
@@ -122,8 +120,8 @@ namespace PatentDocChecker
 
             // 技能（提示词）列表
             tbl.Controls.Add(new Label { Text = "技能 / 提示词（可增删，名称即技能标识）：", AutoSize = true });
-            tbl.SetColumnSpan((Label)tbl.Controls[tbl.Controls.Count - 1], 2);
-            bsSkills = new BindingSource { DataSource = new System.ComponentModel.BindingList<AiConfig.AiSkill>(_cfg.skills ?? new System.Collections.Generic.List<AiConfig.AiSkill>()) };
+            tbl.SetColumnSpan(tbl.Controls[tbl.Controls.Count - 1], 2);
+            bsSkills = new BindingSource { DataSource = new System.ComponentModel.BindingList<AiConfig.AiSkill>(_cfg.skills ?? new List<AiConfig.AiSkill>()) };
             dgvSkills = new DataGridView
             {
                 AutoGenerateColumns = false,
@@ -168,7 +166,7 @@ namespace PatentDocChecker
                 FlowDirection = FlowDirection.RightToLeft,
                 Height = 46,
                 Padding = new Padding(0, 6, 12, 6),
-                BackColor = System.Drawing.SystemColors.Control
+                BackColor = SystemColors.Control
             };
 
             var btnCancel = new Button
@@ -218,7 +216,7 @@ namespace PatentDocChecker
             _cfg.apiKey = txtApiKey.Text;
             _cfg.timeoutMs = (int)numTimeout.Value;
             _cfg.systemPrompt = txtSystemPrompt.Text;
-            var list = new System.Collections.Generic.List<AiConfig.AiSkill>();
+            var list = new List<AiConfig.AiSkill>();
             // Rows with both name and prompt blank, including the empty new row, are dropped from
             // the saved skills.
             foreach (AiConfig.AiSkill s in bsSkills.List)

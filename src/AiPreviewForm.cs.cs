@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -25,7 +26,7 @@ namespace PatentDocChecker
             this.Text = title;
             this.Width = 760;
             this.Height = 640;
-            this.MinimumSize = new System.Drawing.Size(560, 420);
+            this.MinimumSize = new Size(560, 420);
             this.StartPosition = FormStartPosition.CenterScreen;
             this.MaximizeBox = true;
 
@@ -47,7 +48,7 @@ namespace PatentDocChecker
                 ReadOnly = true,
                 ScrollBars = ScrollBars.Vertical,
                 Dock = DockStyle.Fill,
-                Font = new System.Drawing.Font("微软雅黑", 11f),
+                Font = new Font("微软雅黑", 11f),
                 Text = _content
             };
             scroll.Controls.Add(_txt);
@@ -59,7 +60,7 @@ namespace PatentDocChecker
                 FlowDirection = FlowDirection.RightToLeft,
                 Height = 54,
                 Padding = new Padding(0, 6, 12, 6),
-                BackColor = System.Drawing.Color.FromArgb(238, 238, 238)
+                BackColor = Color.FromArgb(238, 238, 238)
             };
 
             var btnCancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, AutoSize = true, Height = 34 };
@@ -83,13 +84,13 @@ namespace PatentDocChecker
     public class AiSkillPickerForm : Form
     {
         private ListBox _lst;
-        private readonly System.Collections.Generic.List<AiConfig.AiSkill> _skills;
+        private readonly List<AiConfig.AiSkill> _skills;
 
         public string SelectedName { get; private set; }
 
-        public AiSkillPickerForm(System.Collections.Generic.List<AiConfig.AiSkill> skills)
+        public AiSkillPickerForm(List<AiConfig.AiSkill> skills)
         {
-            _skills = skills ?? new System.Collections.Generic.List<AiConfig.AiSkill>();
+            _skills = skills ?? new List<AiConfig.AiSkill>();
             InitializeComponent();
         }
 
@@ -98,7 +99,7 @@ namespace PatentDocChecker
             this.Text = "选择 AI 技能";
             this.Width = 520;
             this.Height = 420;
-            this.MinimumSize = new System.Drawing.Size(420, 320);
+            this.MinimumSize = new Size(420, 320);
             this.StartPosition = FormStartPosition.CenterScreen;
             this.MaximizeBox = false;
 
@@ -114,7 +115,7 @@ namespace PatentDocChecker
             };
             scroll.Controls.Add(tip);
 
-            _lst = new ListBox { Dock = DockStyle.Fill, Font = new System.Drawing.Font("微软雅黑", 11f) };
+            _lst = new ListBox { Dock = DockStyle.Fill, Font = new Font("微软雅黑", 11f) };
             foreach (var s in _skills) if (s != null && !string.IsNullOrWhiteSpace(s.name)) _lst.Items.Add(s.name);
             if (_lst.Items.Count == 0) _lst.Items.Add("（未配置技能，请先在「AI 配置」中新增）");
             _lst.DoubleClick += (s, e) => TryOk();
@@ -127,7 +128,7 @@ namespace PatentDocChecker
                 FlowDirection = FlowDirection.RightToLeft,
                 Height = 54,
                 Padding = new Padding(0, 6, 12, 6),
-                BackColor = System.Drawing.Color.FromArgb(238, 238, 238)
+                BackColor = Color.FromArgb(238, 238, 238)
             };
             var btnCancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, AutoSize = true, Height = 34 };
             var btnOk = new Button { Text = "确定", AutoSize = true, Height = 34 };

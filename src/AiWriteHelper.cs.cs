@@ -35,14 +35,13 @@ namespace PatentDocChecker
             }
             else
             {
-                var order = SectionOrder;
                 // A name not in SectionOrder gives -1, so it goes before the first known heading
                 // found, or at the end if there is none.
-                int targetIdx = Array.IndexOf(order, sectionName);
+                int targetIdx = Array.IndexOf(SectionOrder, sectionName);
                 int insertPos = doc.Content.End;
                 foreach (var p in parser.Paragraphs)
                 {
-                    var idx = Array.IndexOf(order, p.NormText);
+                    var idx = Array.IndexOf(SectionOrder, p.NormText);
                     // The first heading ranked later in SectionOrder marks the insertion point,
                     // keeping sections in order.
                     if (idx > targetIdx) { insertPos = p.Paragraph.Range.Start; break; }

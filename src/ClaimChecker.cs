@@ -419,14 +419,13 @@ namespace PatentDocChecker
                         // 「所述[的]X」可带修饰，如「所述托架的一侧侧壁」「所述的托架」「所述托架上的相同角度把手」
                         foreach (Match m in Regex.Matches(text, "所述(?:的)?([^，。；、（）()\\s和及与的之]+)"))
                         {
-                            string raw = SplitTerm(m.Groups[1].Value);
+                            string term = SplitTerm(m.Groups[1].Value);
                             // 1) 术语归一：仅出现一次的长术语统一到其更常见的前缀术语
                             string canon;
                             // The term is normalised before the seen check and before the lookups.
                             // This means a rare long form and its common prefix are reported under
                             // a single name.
-                            if (termCanonMap.TryGetValue(raw, out canon)) raw = canon;
-                            string term = raw;
+                            if (termCanonMap.TryGetValue(term, out canon)) term = canon;
                             if (string.IsNullOrEmpty(term) || seen.Contains(term)) continue;
                             // 跳过「根据权利要求X所述」本身的引用用语
                             if (Regex.IsMatch(text.Substring(0, m.Index), @"权利要求\s*[任一项至\d\s、，,或\-—－~～]*$")) continue;

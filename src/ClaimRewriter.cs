@@ -142,7 +142,7 @@ namespace PatentDocChecker
         private static string Rewrite(string text, string self, bool keepNums)
         {
             // 根据目标章节选择编号处理方式
-            Func<string, string> numFilter = keepNums ? (Func<string, string>)KeepUnbracketedNums : CleanBracketNums;
+            Func<string, string> numFilter = keepNums ? KeepUnbracketedNums : CleanBracketNums;
             // 去掉开头编号
             text = Regex.Replace(text, @"^\s*\d+\s*[．.]\s*", "");
             // Example: "3. 根据权利要求1所述的装置，其特征在于，…" loses its leading "3. " here before the structure

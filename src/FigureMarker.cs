@@ -15,12 +15,12 @@ namespace PatentDocChecker
     public static class FigureMarker
     {
         // 常见部件词尾字（用于避免在部件名后继续匹配出"词语残片"）
-        private static readonly System.Collections.Generic.HashSet<char> PartSuffixes =
-            new System.Collections.Generic.HashSet<char>("板部件块体杆架轴座盖套管轮盘钩销钉柱筒壳腔台臂爪齿轮簧栓塞环片条丝芯头脚腿框网罩阀泵机表线缆带链叶片构元层系统器组".ToCharArray());
+        private static readonly HashSet<char> PartSuffixes =
+            new HashSet<char>("板部件块体杆架轴座盖套管轮盘钩销钉柱筒壳腔台臂爪齿轮簧栓塞环片条丝芯头脚腿框网罩阀泵机表线缆带链叶片构元层系统器组".ToCharArray());
 
         // 明显非技术词的停用词
-        private static readonly System.Collections.Generic.HashSet<string> InvalidPartNames =
-            new System.Collections.Generic.HashSet<string>(new[]
+        private static readonly HashSet<string> InvalidPartNames =
+            new HashSet<string>(new[]
             {
                 "特征", "在于", "包括", "包含", "具有", "设有", "设置", "连接", "固定", "安装",
                 "所述", "该", "此", "其", "一种", "一个", "上述", "所述的", "本公开", "本发明",
@@ -306,11 +306,9 @@ namespace PatentDocChecker
                             ins.InsertAfter(suffix);
 
                             // 只给插入的编号加黄色高亮
-                            Word.Range hr = ins.Duplicate;
-                            hr.HighlightColorIndex = Word.WdColorIndex.wdYellow;
+                            ins.HighlightColorIndex = Word.WdColorIndex.wdYellow;
 
-                            int claimEnd = hr.End;
-                            claimed.Add(Tuple.Create(r.Start, claimEnd));
+                            claimed.Add(Tuple.Create(r.Start, ins.End));
                             n++;
                         }
                     }
@@ -483,9 +481,9 @@ namespace PatentDocChecker
                 if (IsFigureMarkSectionTitle(n)) in_ = true;
                 else if (in_ && DocumentParser.IsMajorSection(n)) break;
                 if (!in_) continue;
-                var ms = System.Text.RegularExpressions.Regex.Matches(
+                var ms = Regex.Matches(
                     pp.CleanText, @"(\d{1,3})\s*[—\-:：、]\s*([\u4e00-\u9fff]{1,12})");
-                foreach (System.Text.RegularExpressions.Match m in ms)
+                foreach (Match m in ms)
                 {
                     string name = m.Groups[2].Value.Trim();
                     int num = int.Parse(m.Groups[1].Value);

@@ -184,10 +184,9 @@ namespace PatentDocChecker
                 }
 
                 // c) 图号（不含字母后缀时）总数应等于图片总数
-                var allRaw = drawingsFigs;  // 已是归一化后的 key set
                 // Keys with letter suffixes (e.g. "1a","1b") mean one figure may span several
                 // pictures, so the count comparison is skipped.
-                bool hasAlpha = allRaw.Any(k => Regex.IsMatch(k, @"[a-zA-Z]$"));
+                bool hasAlpha = drawingsFigs.Any(k => Regex.IsMatch(k, @"[a-zA-Z]$"));
                 if (pictureCount > 0 && !hasAlpha && drawingsFigs.Count != pictureCount)
                 {
                     findings.Add(new Finding

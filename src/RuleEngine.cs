@@ -147,7 +147,7 @@ namespace PatentDocChecker
         {
             try
             {
-                using (var ms = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(json)))
+                using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(json)))
                 {
                     var serializer = new DataContractJsonSerializer(typeof(RuleConfig));
                     return (RuleConfig)serializer.ReadObject(ms);

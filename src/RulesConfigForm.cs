@@ -39,7 +39,7 @@ namespace PatentDocChecker
             {
                 View = View.Details, FullRowSelect = true, GridLines = true,
                 Top = 12, Left = 12, Width = 704, Height = 380,
-                Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right
+                Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right
             };
             _list.Columns.Add(new ColumnHeader { Text = "名称", Width = 220 });
             _list.Columns.Add(new ColumnHeader { Text = "类型", Width = 100 });
@@ -53,7 +53,7 @@ namespace PatentDocChecker
             {
                 Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft,
                 Height = 54, Padding = new Padding(0, 6, 12, 6),
-                BackColor = System.Drawing.Color.FromArgb(238, 238, 238)
+                BackColor = Color.FromArgb(238, 238, 238)
             };
             var close = new Button { Text = "关闭", DialogResult = DialogResult.Cancel, AutoSize = true, Height = 34 };
             var save = new Button { Text = "保存", AutoSize = true, Height = 34 };
@@ -306,7 +306,7 @@ namespace PatentDocChecker
             {
                 Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft,
                 Height = 54, Padding = new Padding(0, 6, 12, 6),
-                BackColor = System.Drawing.Color.FromArgb(238, 238, 238)
+                BackColor = Color.FromArgb(238, 238, 238)
             };
             var btnCancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, AutoSize = true, Height = 34 };
             var btnOk = new Button { Text = "确定", AutoSize = true, Height = 34 };
@@ -416,7 +416,7 @@ namespace PatentDocChecker
             {
                 Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft,
                 Height = 54, Padding = new Padding(0, 6, 12, 6),
-                BackColor = System.Drawing.Color.FromArgb(238, 238, 238)
+                BackColor = Color.FromArgb(238, 238, 238)
             };
             var btnCancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel, AutoSize = true, Height = 34 };
             var btnOk = new Button { Text = "确定", DialogResult = DialogResult.OK, AutoSize = true, Height = 34 };

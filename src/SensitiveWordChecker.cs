@@ -119,7 +119,7 @@ namespace PatentDocChecker
                     }
                     // Only the first occurrence of each word per paragraph is reported, matched
                     // case-sensitively and exactly.
-                    int i = p.CleanText.IndexOf(word, System.StringComparison.Ordinal);
+                    int i = p.CleanText.IndexOf(word, StringComparison.Ordinal);
                     if (i >= 0)
                     {
                         f.Add(new Finding
