@@ -150,13 +150,13 @@ namespace PatentDocChecker
             int lb = s.IndexOf('[');
             int rb = s.LastIndexOf(']');
             if (lb >= 0 && rb > lb) return s.Substring(lb, rb - lb + 1);
-            int f1 = s.IndexOf("```");
-            if (f1 >= 0)
+            int fenceOpen = s.IndexOf("```");
+            if (fenceOpen >= 0)
             {
-                int f2 = s.IndexOf("```", f1 + 3);
+                int fenceClose = s.IndexOf("```", fenceOpen + 3);
                 // Without brackets, text inside the first ``` pair is used with every "json"
                 // removed, not only the fence label.
-                if (f2 > f1) return s.Substring(f1 + 3, f2 - f1 - 3).Replace("json", "").Trim();
+                if (fenceClose > fenceOpen) return s.Substring(fenceOpen + 3, fenceClose - fenceOpen - 3).Replace("json", "").Trim();
             }
             return s;
         }

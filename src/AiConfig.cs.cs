@@ -66,17 +66,17 @@ namespace PatentDocChecker
             tbl.Controls.Add(new Label { Text = "API 地址（OpenAI 兼容）：", AutoSize = true, Anchor = AnchorStyles.Left });
             txtEndpoint = new TextBox { Anchor = AnchorStyles.Left | AnchorStyles.Right, Width = 360 };
             tbl.Controls.Add(txtEndpoint);
-            var tip = new Label { Text = "例如：http://127.0.0.1:8000/v1 或 https://api.openai.com/v1", AutoSize = true };
-            tbl.Controls.Add(tip);
-            tbl.SetColumnSpan(tip, 2);
+            var endpointTip = new Label { Text = "例如：http://127.0.0.1:8000/v1 或 https://api.openai.com/v1", AutoSize = true };
+            tbl.Controls.Add(endpointTip);
+            tbl.SetColumnSpan(endpointTip, 2);
 
             // 模型名
             tbl.Controls.Add(new Label { Text = "模型名称：", AutoSize = true });
             txtModel = new TextBox { Anchor = AnchorStyles.Left | AnchorStyles.Right, Width = 360 };
             tbl.Controls.Add(txtModel);
-            var tip2 = new Label { Text = "本地 vLLM / Ollama 部署时填对应模型名，如 local-70b", AutoSize = true };
-            tbl.Controls.Add(tip2);
-            tbl.SetColumnSpan(tip2, 2);
+            var modelTip = new Label { Text = "本地 vLLM / Ollama 部署时填对应模型名，如 local-70b", AutoSize = true };
+            tbl.Controls.Add(modelTip);
+            tbl.SetColumnSpan(modelTip, 2);
 
             // 密钥
             tbl.Controls.Add(new Label { Text = "API 密钥：", AutoSize = true });
@@ -87,9 +87,9 @@ namespace PatentDocChecker
                 PasswordChar = '*'
             };
             tbl.Controls.Add(txtApiKey);
-            var tip3 = new Label { Text = "本地模型通常可留空", AutoSize = true };
-            tbl.Controls.Add(tip3);
-            tbl.SetColumnSpan(tip3, 2);
+            var apiKeyTip = new Label { Text = "本地模型通常可留空", AutoSize = true };
+            tbl.Controls.Add(apiKeyTip);
+            tbl.SetColumnSpan(apiKeyTip, 2);
 
             // 超时
             tbl.Controls.Add(new Label { Text = "超时（毫秒）：", AutoSize = true });

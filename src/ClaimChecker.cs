@@ -120,7 +120,7 @@ namespace PatentDocChecker
             {
                 string text = c.Text;
                 int num = c.Number;
-                bool hasFat = text.Contains("其特征在于") || text.Contains("其特征是");
+                bool hasFeaturePart = text.Contains("其特征在于") || text.Contains("其特征是");
                 var refs = refsOf[num];
                 // Any "权利要求N" anywhere in the text makes a claim dependent, including a reference
                 // to itself.
@@ -148,7 +148,7 @@ namespace PatentDocChecker
                 expected = num + 1;
 
                 // 2) 独立权项的特征部分
-                if (isIndependent && !hasFat)
+                if (isIndependent && !hasFeaturePart)
                 {
                     findings.Add(new Finding
                     {
@@ -310,7 +310,7 @@ namespace PatentDocChecker
                 // 6) 用语与规范检查
                 {
                     // 6a) 实用新型专利的权利要求应限定产品的形状、构造，不应包含方法/步骤
-                    if (parser.DocType == "实用新型" && hasFat)
+                    if (parser.DocType == "实用新型" && hasFeaturePart)
                     {
                         if (Regex.IsMatch(text, @"方法|步骤|以下.*步骤|所述方法|包括以下步骤"))
                         {

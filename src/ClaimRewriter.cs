@@ -83,8 +83,8 @@ namespace PatentDocChecker
             var parser = new DocumentParser(doc);
             int insertEnd = -1;        // 章节末尾位置
             int embodimentEnd = -1;    // 标题后第一个非空正文段的结尾位置
-            Word.Paragraph tailBody = null;  // 章节标题后第一个非空正文段
-            Word.Paragraph afterSel = null;  // 其后的下一个非空段
+            Word.Paragraph firstBody = null;  // 章节标题后第一个非空正文段
+            Word.Paragraph nextBody = null;  // 其后的下一个非空段
             bool found = false;
 
             // Heading text must equal target exactly once normalized. A heading that only contains
@@ -112,11 +112,11 @@ namespace PatentDocChecker
                 if (embodimentEnd < 0 && !string.IsNullOrWhiteSpace(p.CleanText))
                 {
                     embodimentEnd = p.Paragraph.Range.End;   // 非空正文段之后插入
-                    tailBody = p.Paragraph;
+                    firstBody = p.Paragraph;
                 }
-                else if (tailBody != null && afterSel == null && !string.IsNullOrWhiteSpace(p.CleanText))
+                else if (firstBody != null && nextBody == null && !string.IsNullOrWhiteSpace(p.CleanText))
                 {
-                    afterSel = p.Paragraph;                  // 下一个非空段
+                    nextBody = p.Paragraph;                  // 下一个非空段
                 }
                 insertEnd = p.Paragraph.Range.End;           // 章节当前末尾
             }
@@ -132,8 +132,8 @@ namespace PatentDocChecker
 
             if (target == "发明内容" || target == "具体实施方式")
             {
-                prevRange = tailBody != null ? tailBody.Range : null;
-                nextRange = afterSel != null ? afterSel.Range : null;
+                prevRange = firstBody != null ? firstBody.Range : null;
+                nextRange = nextBody != null ? nextBody.Range : null;
             }
             return pos;
         }
@@ -151,25 +151,25 @@ namespace PatentDocChecker
 
             // Both markers are looked up. "其特征在于" wins when present, because it is tested first
             // below.
-            int pIdx = text.IndexOf("其特征在于");
-            int pIdx2 = text.IndexOf("其特征是");
+            int markerIdx = text.IndexOf("其特征在于");
+            int altMarkerIdx = text.IndexOf("其特征是");
             // 无"其特征在于/其特征是"结构 → 直接加前缀
-            if (pIdx < 0 && pIdx2 < 0)
+            if (markerIdx < 0 && altMarkerIdx < 0)
             {
                 // A claim with neither marker is only prefixed, e.g. "本发明的" + text.
                 return numFilter.Invoke(self + "的" + text);
             }
 
             string pre, feat;
-            if (pIdx >= 0)
+            if (markerIdx >= 0)
             {
-                pre = text.Substring(0, pIdx).Trim();
-                feat = text.Substring(pIdx + "其特征在于".Length).Trim();
+                pre = text.Substring(0, markerIdx).Trim();
+                feat = text.Substring(markerIdx + "其特征在于".Length).Trim();
             }
             else
             {
-                pre = text.Substring(0, pIdx2).Trim();
-                feat = text.Substring(pIdx2 + "其特征是".Length).Trim();
+                pre = text.Substring(0, altMarkerIdx).Trim();
+                feat = text.Substring(altMarkerIdx + "其特征是".Length).Trim();
             }
             // Separators left between the marker and the features, such as "，" or "：", are
             // stripped so they do not double up after the inserted "，".
@@ -185,17 +185,17 @@ namespace PatentDocChecker
             }
             if (dep.Success)
             {
-                string base_ = dep.Groups[1].Value;
+                string baseSubject = dep.Groups[1].Value;
                 // Example: "装置，" becomes "装置", so the output reads "进一步地，如上所述的装置，其中，可选的是，…".
-                base_ = TrimTrailingPunctuation(base_).Replace("一种", "").Replace("所述", "").Trim();
-                return numFilter.Invoke($"进一步地，如上所述的{base_}，其中，可选的是，{feat}");
+                baseSubject = TrimTrailingPunctuation(baseSubject).Replace("一种", "").Replace("所述", "").Trim();
+                return numFilter.Invoke($"进一步地，如上所述的{baseSubject}，其中，可选的是，{feat}");
             }
 
             // 独立权利要求
-            string bxt = pre.Replace("一种", "");
-            bxt = TrimTrailingPunctuation(bxt).Trim();
+            string subject = pre.Replace("一种", "");
+            subject = TrimTrailingPunctuation(subject).Trim();
             // Example: "一种夹具" with feat "包括底座" becomes "本发明提供一种夹具，包括底座".
-            return numFilter.Invoke($"{self}提供一种{bxt}，{feat}");
+            return numFilter.Invoke($"{self}提供一种{subject}，{feat}");
         }
 
         private static string TrimTrailingPunctuation(string s)

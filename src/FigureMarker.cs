@@ -56,7 +56,7 @@ namespace PatentDocChecker
             return;
         }
 
-            // 权责书段落（用于区分插入格式）
+            // 权利要求书段落（用于区分插入格式）
             var claimPara = new HashSet<int>();
             bool inClaim = false;
             foreach (var pp in parser.Paragraphs)
@@ -82,7 +82,7 @@ namespace PatentDocChecker
 
             // 只处理权利要求书 / 具体实施方式；摘要、技术领域、附图说明等仅参考附图标记说明
             var skipPara = new HashSet<int>();
-            var skipSections = new HashSet<string>(new[]
+            var claimSections = new HashSet<string>(new[]
             {
                 "权利要求书", "权利要求"
             });
@@ -108,7 +108,7 @@ namespace PatentDocChecker
                     continue;
                 }
 
-                if (skipSections.Contains(n))
+                if (claimSections.Contains(n))
                 {
                     section = "claims";
                     afterSkipHeading = false;
@@ -122,7 +122,7 @@ namespace PatentDocChecker
                     skipPara.Add(pp.Index);
                     continue;
                 }
-                // 离开权责书/具体实施方式后，排除段落不插入
+                // 离开权利要求书/具体实施方式后，排除段落不插入
                 if (excludeSections.Contains(n))
                 {
                     section = "skip";
@@ -277,13 +277,13 @@ namespace PatentDocChecker
                     if (!overlap && BoundaryOkAtRange(r, name, map, pp))
                     {
                         Word.Range afterEnd = r.Duplicate;
-                        object ado = Word.WdCollapseDirection.wdCollapseEnd;
-                        afterEnd.Collapse(ref ado);
-                        ado = Word.WdUnits.wdCharacter;
-                        object byCount = 20;
+                        object arg = Word.WdCollapseDirection.wdCollapseEnd;
+                        afterEnd.Collapse(ref arg);
+                        arg = Word.WdUnits.wdCharacter;
+                        object count = 20;
                         // Reads up to 20 characters after the match, enough for separators plus a
                         // bracketed or plain number.
-                        afterEnd.MoveEnd(ref ado, ref byCount);
+                        afterEnd.MoveEnd(ref arg, ref count);
                         string tail = afterEnd.Text ?? "";
 
                         string existing;
@@ -299,8 +299,8 @@ namespace PatentDocChecker
                         else
                         {
                             Word.Range ins = r.Duplicate;
-                            ado = Word.WdCollapseDirection.wdCollapseEnd;
-                            ins.Collapse(ref ado);
+                            arg = Word.WdCollapseDirection.wdCollapseEnd;
+                            ins.Collapse(ref arg);
                             // InsertAfter on the collapsed range extends ins to cover the inserted
                             // text.
                             ins.InsertAfter(suffix);
@@ -330,25 +330,25 @@ namespace PatentDocChecker
             if (nameRange.Start > pp.Paragraph.Range.Start)
             {
                 Word.Range pr = nameRange.Duplicate;
-                object ado = Word.WdUnits.wdCharacter;
-                object byCount = -1;
-                pr.MoveStart(ref ado, ref byCount);
-                byCount = Word.WdCollapseDirection.wdCollapseStart;
-                pr.Collapse(ref byCount);
-                ado = Word.WdUnits.wdCharacter;
-                byCount = 1;
-                pr.MoveEnd(ref ado, ref byCount);
+                object prevArg = Word.WdUnits.wdCharacter;
+                object prevCount = -1;
+                pr.MoveStart(ref prevArg, ref prevCount);
+                prevArg = Word.WdCollapseDirection.wdCollapseStart;
+                pr.Collapse(ref prevArg);
+                prevArg = Word.WdUnits.wdCharacter;
+                prevCount = 1;
+                pr.MoveEnd(ref prevArg, ref prevCount);
                 string ps = pr.Text;
                 if (!string.IsNullOrEmpty(ps)) prev = ps[0];
             }
 
             char? next = null;
             Word.Range nr = nameRange.Duplicate;
-            object acd = Word.WdCollapseDirection.wdCollapseEnd;
-            nr.Collapse(ref acd);
-            acd = Word.WdUnits.wdCharacter;
-            object count1 = 1;
-            nr.MoveEnd(ref acd, ref count1);
+            object nextArg = Word.WdCollapseDirection.wdCollapseEnd;
+            nr.Collapse(ref nextArg);
+            nextArg = Word.WdUnits.wdCharacter;
+            object nextCount = 1;
+            nr.MoveEnd(ref nextArg, ref nextCount);
             string ns = nr.Text;
             if (!string.IsNullOrEmpty(ns)) next = ns[0];
 
@@ -358,10 +358,10 @@ namespace PatentDocChecker
             if (next.HasValue) buf += next.Value;
 
             // Offset of the name inside buf: 1 when a previous char was added. E.g. prev '该', name
-            // "底座", next '板' gives buf "该底座板", ns0=1, ne0=3.
-            int ns0 = prev.HasValue ? 1 : 0;
-            int ne0 = ns0 + name.Length;
-            return BoundaryOk(buf, ns0, ne0, map);
+            // "底座", next '板' gives buf "该底座板", nameStart=1, nameEnd=3.
+            int nameStart = prev.HasValue ? 1 : 0;
+            int nameEnd = nameStart + name.Length;
+            return BoundaryOk(buf, nameStart, nameEnd, map);
         }
 
         /// <summary>过滤无效标号：保留至少2个字符且不在停用词表中的名称。</summary>
@@ -473,14 +473,14 @@ namespace PatentDocChecker
         public static Dictionary<string, int> ParseMarks(DocumentParser parser)
         {
             var map = new Dictionary<string, int>();
-            bool in_ = false;
+            bool inFigMark = false;
             foreach (var pp in parser.Paragraphs)
             {
                 string n = pp.NormText;
                 // The title's own paragraph is parsed too, for pairs written on the same line.
-                if (IsFigureMarkSectionTitle(n)) in_ = true;
-                else if (in_ && DocumentParser.IsMajorSection(n)) break;
-                if (!in_) continue;
+                if (IsFigureMarkSectionTitle(n)) inFigMark = true;
+                else if (inFigMark && DocumentParser.IsMajorSection(n)) break;
+                if (!inFigMark) continue;
                 var ms = Regex.Matches(
                     pp.CleanText, @"(\d{1,3})\s*[—\-:：、]\s*([\u4e00-\u9fff]{1,12})");
                 foreach (Match m in ms)

@@ -37,7 +37,7 @@ namespace PatentDocChecker
             string mode = "skip";   // skip / claims / embodiment
             // After the bare "说明书" heading, paragraphs are skipped until a claims, embodiment or
             // figure-mark heading resets this flag.
-            bool skipFrom说明书 = false;
+            bool afterSpecHeading = false;
             foreach (var p in parser.Paragraphs)
             {
                 string n = p.NormText;
@@ -47,29 +47,29 @@ namespace PatentDocChecker
                 if (IsFigureMarkSectionTitle(n))
                 {
                     mode = "skip";
-                    skipFrom说明书 = false;
+                    afterSpecHeading = false;
                     continue;
                 }
 
                 if (claimsSet.Contains(n))
                 {
                     mode = "claims";
-                    skipFrom说明书 = false;
+                    afterSpecHeading = false;
                     continue;
                 }
                 if (n == "具体实施方式")
                 {
                     mode = "embodiment";
-                    skipFrom说明书 = false;
+                    afterSpecHeading = false;
                     continue;
                 }
                 if (excludedSet.Contains(n))
                 {
                     mode = "skip";
-                    skipFrom说明书 = (n == "说明书");
+                    afterSpecHeading = (n == "说明书");
                     continue;
                 }
-                if (skipFrom说明书) continue;
+                if (afterSpecHeading) continue;
 
                 if (mode == "claims" || mode == "embodiment")
                 {
@@ -254,15 +254,15 @@ namespace PatentDocChecker
             // 带括号编号：110(1) / 110（1）
             if (t[i] == '(' || t[i] == '（')
             {
-                int close = t.IndexOf(')', i);
-                int closeHalf = t.IndexOf('）', i);
+                int closeHalf = t.IndexOf(')', i);
+                int closeFull = t.IndexOf('）', i);
                 // The earlier of a half-width or full-width closing bracket is taken. At least one
                 // character must lie between the brackets.
-                int realClose = (close >= 0 && (closeHalf < 0 || close < closeHalf)) ? close : closeHalf;
-                if (realClose > i + 1)
+                int close = (closeHalf >= 0 && (closeFull < 0 || closeHalf < closeFull)) ? closeHalf : closeFull;
+                if (close > i + 1)
                 {
                     numStart = i;
-                    numLen = (realClose - i) + 1;
+                    numLen = (close - i) + 1;
                     return true;
                 }
             }

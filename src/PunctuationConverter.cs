@@ -39,15 +39,15 @@ namespace PatentDocChecker
                 for (int i = 0; i < len; i++)
                 {
                     char c = text[i];
-                    char cn;
-                    if (!Map.TryGetValue(c, out cn)) continue;
+                    char fullWidth;
+                    if (!Map.TryGetValue(c, out fullWidth)) continue;
 
                     // 豁免：小数点（数字.数字 或 数字.空格）
                     if (c == '.' && IsDecimalDot(text, i)) continue;
                     // 豁免：时间冒号（数字:数字）
                     if (c == ':' && IsTimeColon(text, i)) continue;
 
-                    toSub.Add(new KeyValuePair<int, char>(i, cn));
+                    toSub.Add(new KeyValuePair<int, char>(i, fullWidth));
                 }
 
                 // 从后往前替换，避免位置偏移

@@ -297,11 +297,11 @@ namespace PatentDocChecker
                 problems.Add("严重度必须为 错误 / 警告 / 提示 之一（当前为：" + (rule.severity ?? "空") + "）。");
             // Either field counts for a keyword rule, matching Check, which falls back from
             // keywords to pattern; a regex rule needs its pattern.
-            bool hasPattern = rule.keywords != null && rule.keywords.Count > 0;
-            bool hasRegex = !string.IsNullOrEmpty(rule.pattern);
-            if (rule.type == "regex" ? !hasRegex : !hasPattern && !hasRegex)
+            bool hasKeywords = rule.keywords != null && rule.keywords.Count > 0;
+            bool hasPattern = !string.IsNullOrEmpty(rule.pattern);
+            if (rule.type == "regex" ? !hasPattern : !hasKeywords && !hasPattern)
                 problems.Add("匹配内容不能为空：keyword 类型需填写至少一个匹配词，regex 类型需填写正则模式。");
-            if (rule.type == "regex" && hasRegex)
+            if (rule.type == "regex" && hasPattern)
             {
                 // Construction is only a compile test; Check builds the regex again and skips the
                 // rule on failure.

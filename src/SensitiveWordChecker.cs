@@ -81,14 +81,14 @@ namespace PatentDocChecker
         /// </summary>
         public List<Finding> Check(DocumentParser parser)
         {
-            List<Finding> f = new List<Finding>();
+            List<Finding> findings = new List<Finding>();
             string cfgPath = SensitiveWordsConfig.DefaultConfigPath();
             SensitiveWordsConfig.EnsureDefaultConfig(cfgPath);
             SensitiveWordsConfig cfg;
             try { cfg = SensitiveWordsConfig.Load(cfgPath); }
             catch (Exception ex)
             {
-                f.Add(new Finding
+                findings.Add(new Finding
                 {
                     ParagraphIndex = 1,
                     Start = 0,
@@ -98,11 +98,11 @@ namespace PatentDocChecker
                     Message = "敏感词配置文件读取失败，未做敏感词检查：" + ex.Message,
                     Suggestion = "请修正 SensitiveWords.json 的格式，或在「敏感词配置」中重新保存词表。"
                 });
-                return f;
+                return findings;
             }
             if (cfg == null || !cfg.enabled || cfg.words == null || cfg.words.Count == 0)
             {
-                return f;
+                return findings;
             }
 
             foreach (ParsedParagraph p in parser.Paragraphs)
@@ -122,7 +122,7 @@ namespace PatentDocChecker
                     int i = p.CleanText.IndexOf(word, StringComparison.Ordinal);
                     if (i >= 0)
                     {
-                        f.Add(new Finding
+                        findings.Add(new Finding
                         {
                             ParagraphIndex = p.Index,
                             Start = i,
@@ -136,7 +136,7 @@ namespace PatentDocChecker
                 }
             }
 
-            return f;
+            return findings;
         }
     }
 }

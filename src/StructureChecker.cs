@@ -259,7 +259,7 @@ namespace PatentDocChecker
         {
             for (int i = startIdx; i < parser.Paragraphs.Count; i++)
             {
-                if (i > startIdx - 1 && DocumentParser.IsMajorSection(parser.Paragraphs[i].NormText))
+                if (DocumentParser.IsMajorSection(parser.Paragraphs[i].NormText))
                     return i;
             }
             return parser.Paragraphs.Count;
@@ -402,7 +402,7 @@ namespace PatentDocChecker
             // This list is similar to NameBuzzwords but not identical: it drops "第一" and adds
             // "填补空白" and "名列前茅". Keep the two lists in sync deliberately, not by copying one over
             // the other.
-            string[] bw = new string[] { "最佳", "最好", "完美", "极佳", "顶级", "领先", "革命性", "唯一", "首创", "卓越", "神奇", "超级", "高效益", "填补空白", "名列前茅" };
+            string[] bodyBuzzwords = new string[] { "最佳", "最好", "完美", "极佳", "顶级", "领先", "革命性", "唯一", "首创", "卓越", "神奇", "超级", "高效益", "填补空白", "名列前茅" };
             foreach (var pp in parser.Paragraphs)
             {
                 // Name paragraphs are skipped because AddNameFindings already reports buzzwords
@@ -410,7 +410,7 @@ namespace PatentDocChecker
                 if (nameParas.Contains(pp.Index)) continue;
                 if (DocumentParser.IsMajorSection(pp.NormText)) continue;
                 string t = pp.CleanText;
-                foreach (var w in bw)
+                foreach (var w in bodyBuzzwords)
                 {
                     if (t.Contains(w))
                     {

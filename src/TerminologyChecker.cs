@@ -131,9 +131,9 @@ namespace PatentDocChecker
             {
                 string t = pp.CleanText;
                 bool inv = false;
-                int bigIdx = t.IndexOf("本发明");
-                int oneIdx = -1;
-                if (bigIdx >= 0) inv = true;
+                int selfIdx = t.IndexOf("本发明");
+                int bareIdx = -1;
+                if (selfIdx >= 0) inv = true;
                 else
                 {
                     // "发明人" is skipped by resuming the search just past it. Bare "发明" is searched
@@ -147,7 +147,7 @@ namespace PatentDocChecker
                             continue;
                         }
                         inv = true;
-                        oneIdx = search;
+                        bareIdx = search;
                         break;
                     }
                 }
@@ -160,8 +160,8 @@ namespace PatentDocChecker
                 if (inv && invIdx < 0)
                 {
                     invIdx = pp.Index;
-                    invStart = bigIdx >= 0 ? bigIdx : oneIdx;
-                    invLen = (bigIdx >= 0) ? 3 : 2;
+                    invStart = selfIdx >= 0 ? selfIdx : bareIdx;
+                    invLen = (selfIdx >= 0) ? 3 : 2;
                 }
                 if (util && utilIdx < 0)
                 {

@@ -38,12 +38,12 @@ namespace PatentDocChecker
             // There are 51 qualifiers × 30 heads for "电电", plus 11 × 7 for "热热" and 7 × 6 for
             // "光光", for 1,649 entries in total.
             foreach (var q in qualifiers) foreach (var h in heads) set.Add(q + "电电" + h);
-            string[] qh = { "发", "散", "吸", "导", "放", "传", "隔", "蓄", "耐", "受", "抗" };
+            string[] heatQualifiers = { "发", "散", "吸", "导", "放", "传", "隔", "蓄", "耐", "受", "抗" };
             string[] heatHead = { "量", "度", "流", "源", "损", "效", "容" };
-            foreach (var q in qh) foreach (var h in heatHead) set.Add(q + "热热" + h);
-            string[] gg = { "发", "反", "透", "折", "吸", "散", "导" };
+            foreach (var q in heatQualifiers) foreach (var h in heatHead) set.Add(q + "热热" + h);
+            string[] lightQualifiers = { "发", "反", "透", "折", "吸", "散", "导" };
             string[] lightHead = { "谱", "线", "束", "源", "强", "通" };
-            foreach (var q in gg) foreach (var h in lightHead) set.Add(q + "光光" + h);
+            foreach (var q in lightQualifiers) foreach (var h in lightHead) set.Add(q + "光光" + h);
             return set;
         }
 
