@@ -67,16 +67,16 @@ namespace PatentDocChecker
             // 引入本地“政治敏感词库”作为必查清单，交给 AI 优先核查（本地匹配 + AI 双保险）
             try
             {
-                var ssCfgPath = SensitiveWordsConfig.DefaultConfigPath();
-                SensitiveWordsConfig.EnsureDefaultConfig(ssCfgPath);
-                var ss = SensitiveWordsConfig.Load(ssCfgPath);
+                var sensitivePath = SensitiveWordsConfig.DefaultConfigPath();
+                SensitiveWordsConfig.EnsureDefaultConfig(sensitivePath);
+                var sensitive = SensitiveWordsConfig.Load(sensitivePath);
                 // The word list is added only when enabled and non-empty; any failure loading it
                 // leaves the prompt with just the paragraphs.
-                if (ss != null && ss.enabled && ss.words != null && ss.words.Count > 0)
+                if (sensitive != null && sensitive.enabled && sensitive.words != null && sensitive.words.Count > 0)
                 {
                     sb.AppendLine();
                     sb.AppendLine("此外，请重点核查以下政治敏感词是否出现在文档中（专利文件不应包含政治性、意识形态性表述）：");
-                    foreach (var w in ss.words)
+                    foreach (var w in sensitive.words)
                         if (!string.IsNullOrWhiteSpace(w)) sb.AppendLine("- " + w);
                 }
             }
