@@ -26,10 +26,9 @@ namespace PatentDocChecker
             {
                 if (!File.Exists(path))
                 {
-                    PolicyFileConfig d = DefaultInstance();
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        new DataContractJsonSerializer(typeof(PolicyFileConfig)).WriteObject(ms, d);
+                        new DataContractJsonSerializer(typeof(PolicyFileConfig)).WriteObject(ms, DefaultInstance());
                         UserConfigHelper.EnsureDefault("PolicyFiles.json", Encoding.UTF8.GetString(ms.ToArray()));
                     }
                 }

@@ -62,12 +62,11 @@ namespace PatentDocChecker
 
         private static string DefaultJsonString()
         {
-            SensitiveWordsConfig d = new SensitiveWordsConfig();
             using (MemoryStream ms = new MemoryStream())
             {
                 DataContractJsonSerializer ser =
                     new DataContractJsonSerializer(typeof(SensitiveWordsConfig));
-                ser.WriteObject(ms, d);
+                ser.WriteObject(ms, new SensitiveWordsConfig());
                 return Encoding.UTF8.GetString(ms.ToArray());
             }
         }
